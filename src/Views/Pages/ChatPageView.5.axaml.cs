@@ -1,0 +1,107 @@
+using System;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Projektanker.Icons.Avalonia;
+using RenraTor.Desktop.Models;
+using RenraTor.Desktop.ViewModels.Pages;
+
+namespace RenraTor.Desktop.Views.Pages
+{
+    public partial class ChatPageView : UserControl
+    {
+        /// <summary>
+        /// Built in code and shared by every row, so each call must create fresh controls; the row
+        /// reads Name from its own data context.
+        /// </summary>
+        private static readonly IDataTemplate AddToSpaceItemTemplate = new FuncDataTemplate<object>((_, _) =>
+        {
+            var grid = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+                Margin = new Thickness(4, 5, 4, 5)
+            };
+
+            var title = new TextBlock
+            {
+                FontSize = 12,
+                Foreground = Application.Current?.FindResource("RenraTorNavyBrush") as IBrush,
+                VerticalAlignment = VerticalAlignment.Center,
+                TextTrimming = TextTrimming.CharacterEllipsis
+            };
+            Grid.SetColumn(title, 0);
+            title.Bind(TextBlock.TextProperty, new Binding("Name"));
+            grid.Children.Add(title);
+
+            var addButton = new Button();
+            Grid.SetColumn(addButton, 1);
+            addButton.Classes.Add("iconbtn");
+            // The button is disabled while the page's view model reports IsBusy, found through the
+            // nearest UserControl ancestor rather than the row's own data context.
+            addButton.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.IsBusy")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
+                Converter = BoolConverters.Not
+            });
+            ToolTip.SetTip(addButton, "Add to space");
+            // The command also comes from the page's view model, while the parameter below is the
+            // row item itself.
+            addButton.Bind(Button.CommandProperty, new Binding("DataContext.AddToSpaceCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
+            });
+            addButton.Bind(Button.CommandParameterProperty, new Binding());
+            addButton.Content = new Icon
+            {
+                Value = "mdi-account-plus-outline",
+                FontSize = 14,
+                Foreground = Application.Current?.FindResource("RenraTorTealBrush") as IBrush
+            };
+            grid.Children.Add(addButton);
+
+            return grid;
+        });
+
+        public ChatPageView()
+        {
+            InitializeComponent();
+            KeyDown += OnChatKeyDown;
+            // Handlers are added on every DataContext change and never removed, so a view model
+            // set twice scrolls twice per request.
+            DataContextChanged += (_, _) =>
+            {
+                if (DataContext is ChatPageViewModel vm)
+                {
+                    vm.ScrollToBottomRequested += ScrollChatToBottom;
+                    vm.ScrollToMessageRequested += ScrollToMessage;
+                    // Any change to the message list scrolls to the bottom, the same as an
+                    // explicit request.
+                    vm.MessagesChanged += ScrollChatToBottom;
+                }
+            };
+        }
+
+        /// <summary>
+        /// Handles keyboard shortcuts.
+        /// </summary>
+        private void OnChatKeyDown(object? sender, KeyEventArgs e)
+        {
+            // Only an exact Ctrl+G matches; Ctrl+Shift+G or other extra modifiers fail the
+            // equality test and pass through.
+            if (e.KeyModifiers == KeyModifiers.Control && e.Key == Key.G)
+            {
+                WindowCommands.ExpandNotesPane.Execute(null);
+                // Marking the event handled keeps the shortcut from reaching parent controls.
+                e.Handled = true;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Text.Json.Serialization;
+
+namespace RenraTor.Desktop.Models.Portal;
+
+/// <summary>
+/// A client (an individual participant under a company) — rows of
+/// <c>GET /api/portal/customer/{companyId}/clients</c>. <see cref="ClientId"/> is the id the
+/// <c>/api/portal/client/...</c> routes take.
+/// </summary>
+public sealed class PortalClient
+{
+    [JsonPropertyName("intClientID")]
+    public int ClientId { get; set; }
+}
+
+/// <summary>
+/// Which tickets one client of a company may see — rows of
+/// <c>GET /api/portal/customer/{companyId}/ticketVisibility</c>; set with
+/// <c>POST /api/portal/client/ticketVisibility</c>.
+/// </summary>
+public sealed class ClientTicketVisibility
+{
+}
+
+/// <summary>
+/// One staff member on a project — rows of <c>GET /api/portal/project/{groupId}/staff</c>.
+/// <see cref="UserId"/> is the id <c>DELETE /api/portal/project/{groupId}/member/{userId}</c> takes.
+/// </summary>
+public sealed class PortalProjectStaff
+{
+    [JsonPropertyName("intUserID")]
+    public int UserId { get; set; }
+}

@@ -10,7 +10,7 @@ namespace CompiledAvaloniaXaml
         /// </summary>
         public static unsafe void PopulateBrandResources(global::System.IServiceProvider sp, global::Avalonia.Controls.ResourceDictionary rootInstance)
         {
-            var context = new global::XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(sp, new object[] { BrandColorClosure.Singleton }, "avares://RenraTor.Desktop/Styles/Brand.axaml");
+            var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<global::Avalonia.Controls.ResourceDictionary>(sp, new object[] { BrandColorClosure.Singleton }, "avares://RenraTor.Desktop/Styles/Brand.axaml");
             // RootObject and IntermediateRoot both point at the caller's instance, so everything
             // is added to it rather than to a fresh object.
             context.RootObject = rootInstance;
@@ -111,7 +111,7 @@ namespace CompiledAvaloniaXaml
         /// </summary>
         public static unsafe void PopulateCommonStyles(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles rootInstance)
         {
-            var context = new global::XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] { CommonStylesClosure.Singleton }, "avares://RenraTor.Desktop/Styles/Common.axaml");
+            var context = new global::CompiledAvaloniaXaml.XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] { CommonStylesClosure.Singleton }, "avares://RenraTor.Desktop/Styles/Common.axaml");
             context.RootObject = rootInstance;
             context.IntermediateRoot = rootInstance;
             var __avaloniaXamlIlRoot = rootInstance;

@@ -1,0 +1,71 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using RenraTor.Desktop.Auth;
+using RenraTor.Desktop.Services;
+using RenraTor.Desktop.ViewModels.Pages;
+
+namespace RenraTor.Desktop.ViewModels;
+
+/// <summary>
+/// The shell: the registered pages in a navigation list, the page shown, the unread badge, the
+/// offline notice and sign-out.
+/// </summary>
+public sealed partial class MainWindowViewModel : ViewModelBase
+{
+    private readonly IAuthService _authService;
+    private CancellationTokenSource? _navigation;
+
+    [ObservableProperty] private PageViewModel? _selectedPage;
+    [ObservableProperty] private bool _isOffline = !NetworkStatus.IsOnline;
+
+    public MainWindowViewModel(IEnumerable<PageViewModel> pages, IAuthService authService, AuthState auth,
+        NotificationBadgeService badge)
+    {
+        _authService = authService;
+        Pages = pages.ToList();
+        Badge = badge;
+        UserName = $"{auth.User?.StrFirstName} {auth.User?.StrLastName}".Trim();
+        NetworkStatus.Changed += OnNetworkChanged;
+        SelectedPage = Pages.FirstOrDefault();
+        _ = Badge.RefreshAsync();
+    }
+
+    public IReadOnlyList<PageViewModel> Pages { get; }
+
+    public NotificationBadgeService Badge { get; }
+
+    public string UserName { get; }
+
+    public event EventHandler? SignedOut;
+
+    /// <summary>Shows the page with this NavKey, if it is registered.</summary>
+    public void Navigate(string navKey) =>
+        SelectedPage = Pages.FirstOrDefault(p => p.NavKey == navKey) ?? SelectedPage;
+
+    partial void OnSelectedPageChanged(PageViewModel? value)
+    {
+        _navigation?.Cancel();
+        if (value is null) return;
+        _navigation = new CancellationTokenSource();
+        _ = NavigateToAsync(value, _navigation.Token);
+    }
+
+    private static async Task NavigateToAsync(PageViewModel page, CancellationToken ct)
+    {
+        try { await page.OnNavigatedToAsync(ct); }
+        catch (OperationCanceledException) { }
+        catch (Exception ex) { ErrorReporter.Capture("Navigate." + page.NavKey, ex); }
+    }
+
+    [RelayCommand]
+    private async Task SignOutAsync()
+    {
+        NetworkStatus.Changed -= OnNetworkChanged;
+        _navigation?.Cancel();
+        await _authService.LogoutAsync();
+        SignedOut?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void OnNetworkChanged(object? sender, EventArgs e) =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => IsOffline = !NetworkStatus.IsOnline);
+}

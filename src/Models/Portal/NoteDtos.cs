@@ -12,4 +12,7 @@ public sealed class PortalNoteTag
 {
     [JsonPropertyName("tag_id")]
     public Guid TagId { get; set; }
+
+    [JsonPropertyName("tag")]
+    public string Tag { get; set; }
 }

@@ -283,6 +283,14 @@ public sealed class PortalNote
         }
     }
 
+    /// <summary>Creation date for the editor header.</summary>
+    [JsonIgnore]
+    public string CreatedDisplay => $"Created {CreateDate.ToLocalTime():MMM d, yyyy}";
+
+    /// <summary>Last update for the editor header; falls back to creation when never updated.</summary>
+    [JsonIgnore]
+    public string UpdatedDisplay => $"Updated {(LastUpdate != default ? LastUpdate : CreateDate).ToLocalTime():MMM d, yyyy h:mm tt}";
+
     /// <summary>
     /// Plain-text snippet for the sidebar row — prefers the HTM summary (the
     /// preview column, "untagged"), else the note body with tags stripped. One line,

@@ -76,7 +76,7 @@ public sealed partial class NotesPageViewModel : PageViewModel
     [ObservableProperty]
     private bool _isLoading;
 
-    [ObservableProperty]
+    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(SaveNoteCommand), nameof(DeleteNoteCommand))]
     private bool _isSaving;
 
     [ObservableProperty]

@@ -30,7 +30,7 @@ public partial class NotesPageView : UserControl
         if (TopLevel.GetTopLevel(this) is not Window window) return false;
         // Any confirm text containing "Delete", in any letter case, marks the dialog destructive.
         return await PromptDialog.ConfirmAsync(window, title, message, confirmText,
-            isDestructive: confirmText.Contains("Delete", StringComparison.OrdinalIgnoreCase));
+            destructive: confirmText.Contains("Delete", StringComparison.OrdinalIgnoreCase));
     }
 
     private async System.Threading.Tasks.Task<string?> PromptTextAsync(string title, string message, string initialValue)

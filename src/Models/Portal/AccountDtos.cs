@@ -23,6 +23,9 @@ public sealed class PortalAccountUser
 
     [JsonPropertyName("user_id")]
     public int UserId { get; set; }
+
+    [JsonPropertyName("full_name")]
+    public string FullName { get; set; }
 }
 
 /// <summary>

@@ -61,7 +61,7 @@ public sealed partial class ChatPageView : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(title, 1);
-            title.Bind(TextBlock.TextProperty, new Binding("Title"));
+            title.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
             title.Foreground = FindNavyBrush(services) as IBrush;
             grid.Children.Add(title);
 

@@ -12,11 +12,6 @@ namespace RenraTor.Desktop.Views.Pages;
 
 public partial class ChatPageView : UserControl
 {
-    public ChatPageView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The brush is looked up once, for the theme variant active right now, and stored directly on
     /// the property. A later theme switch does not update it. A missing key, or a resource that is
@@ -36,7 +31,7 @@ public partial class ChatPageView : UserControl
     private static IBrush Solid(uint argb) => new ImmutableSolidColorBrush(argb);
 
     /// <summary>
-    /// Message items use the message as their DataContext, but the commands and IsBusy live on the
+    /// Message items use the message as their DataContext, but the commands and IsSending live on the
     /// page's DataContext. This walks up to the nearest UserControl ancestor to reach them. If the
     /// item ends up inside another UserControl, that one is found first instead.
     /// </summary>
@@ -62,7 +57,7 @@ public partial class ChatPageView : UserControl
         };
         // SelectableTextBlock derives from TextBlock, so TextBlock.TextProperty is the property it
         // actually renders. The text stays selectable and copyable.
-        text.Bind(TextBlock.TextProperty, new Binding("Text"));
+        text.Bind(TextBlock.TextProperty, new Binding("PlainText"));
         return text;
     }
 
@@ -80,7 +75,7 @@ public partial class ChatPageView : UserControl
         button.Bind(Visual.IsVisibleProperty, new Binding("!IsEditing"));
         // While the page is busy, edit and delete are disabled, so a second request can't start
         // against a message that is still being processed.
-        button.Bind(InputElement.IsEnabledProperty, FromPage("!DataContext.IsBusy"));
+        button.Bind(InputElement.IsEnabledProperty, FromPage("!DataContext.IsSending"));
         ToolTip.SetTip(button, tip);
         button.Bind(Button.CommandProperty, FromPage(commandPath));
         // An empty binding passes the item's own DataContext, which is the message, as the command
@@ -201,10 +196,10 @@ public partial class ChatPageView : UserControl
         mineTime.VerticalAlignment = VerticalAlignment.Center;
         mineTitle.Children.Add(mineTime);
         mineHeader.Children.Add(mineTitle);
-        var editButton = IconButton(1, "Edit message", "DataContext.BeginEditCommand", "mdi-pencil-outline");
+        var editButton = IconButton(1, "Edit message", "DataContext.BeginEditMessageCommand", "mdi-pencil-outline");
         editButton.Margin = new Thickness(8, 0, 0, 0);
         mineHeader.Children.Add(editButton);
-        mineHeader.Children.Add(IconButton(2, "Delete message", "DataContext.RequestDeleteCommand", "mdi-trash-can-outline"));
+        mineHeader.Children.Add(IconButton(2, "Delete message", "DataContext.AskDeleteMessageCommand", "mdi-trash-can-outline"));
         mineBody.Children.Add(mineHeader);
 
         // The read-only text is hidden during editing so that only the edit box shows the message.
@@ -215,7 +210,7 @@ public partial class ChatPageView : UserControl
         // The thinking hint sits inside the user's own bubble, under the message that is waiting
         // for an assistant reply.
         var thinking = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
-        thinking.Bind(Visual.IsVisibleProperty, new Binding("IsThinking"));
+        thinking.Bind(Visual.IsVisibleProperty, new Binding("AiWaiting"));
         thinking.Children.Add(new Icon { Value = "mdi-robot-outline", FontSize = 12, Foreground = Solid(0xFFB9C7D6) });
         thinking.Children.Add(new TextBlock
         {
@@ -248,8 +243,8 @@ public partial class ChatPageView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             Spacing = 6
         };
-        editActions.Children.Add(TextButton("ghost", "Cancel", "DataContext.CancelEditCommand"));
-        editActions.Children.Add(TextButton("primary", "Save", "DataContext.SaveEditCommand"));
+        editActions.Children.Add(TextButton("ghost", "Cancel", "DataContext.CancelEditMessageCommand"));
+        editActions.Children.Add(TextButton("primary", "Save", "DataContext.SaveEditMessageCommand"));
         editor.Children.Add(editActions);
         mineBody.Children.Add(editor);
 
@@ -273,11 +268,11 @@ public partial class ChatPageView : UserControl
         };
         Grid.SetColumn(deleteQuestion, 0);
         deleteGrid.Children.Add(deleteQuestion);
-        var keepButton = TextButton("ghost", "Keep", "DataContext.CancelDeleteCommand");
+        var keepButton = TextButton("ghost", "Keep", "DataContext.CancelDeleteMessageCommand");
         Grid.SetColumn(keepButton, 1);
         keepButton.Margin = new Thickness(8, 0, 0, 0);
         deleteGrid.Children.Add(keepButton);
-        var deleteButton = TextButton("primary", "Delete", "DataContext.ConfirmDeleteCommand");
+        var deleteButton = TextButton("primary", "Delete", "DataContext.DeleteMessageCommand");
         Grid.SetColumn(deleteButton, 2);
         deleteButton.Margin = new Thickness(6, 0, 0, 0);
         deleteGrid.Children.Add(deleteButton);

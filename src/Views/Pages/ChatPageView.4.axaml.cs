@@ -8,7 +8,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Projektanker.Icons.Avalonia;
-using RenraTor.Desktop.Utils;
 using RenraTor.Desktop.ViewModels.Pages;
 
 namespace RenraTor.Desktop.Views.Pages;
@@ -108,7 +107,7 @@ public partial class ChatPageView : UserControl
         var button = new Button
         {
             [!Visual.IsVisibleProperty] = new Binding(visibilityPath),
-            [!InputElement.IsEnabledProperty] = new Binding("DataContext." + nameof(ChatPageViewModel.IsBusy))
+            [!InputElement.IsEnabledProperty] = new Binding("DataContext." + nameof(ChatPageViewModel.IsSending))
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
                 Converter = BoolConverters.Not
@@ -130,11 +129,4 @@ public partial class ChatPageView : UserControl
         ToolTip.SetTip(button, tip);
         return button;
     }
-
-    /// <summary>
-    /// Returns null when there is no running Application, the key is absent or the resource is not
-    /// a brush; the element is then left without that colour.
-    /// </summary>
-    private static IBrush? FindBrush(string key) =>
-        Application.Current != null && Application.Current.TryFindResource(key, out var value) ? value as IBrush : null;
 }

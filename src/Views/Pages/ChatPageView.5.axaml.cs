@@ -9,6 +9,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Threading;
 using Projektanker.Icons.Avalonia;
 using RenraTor.Desktop.Models;
 using RenraTor.Desktop.ViewModels.Pages;
@@ -37,15 +38,15 @@ namespace RenraTor.Desktop.Views.Pages
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(title, 0);
-            title.Bind(TextBlock.TextProperty, new Binding("Name"));
+            title.Bind(TextBlock.TextProperty, new Binding("FullName"));
             grid.Children.Add(title);
 
             var addButton = new Button();
             Grid.SetColumn(addButton, 1);
             addButton.Classes.Add("iconbtn");
-            // The button is disabled while the page's view model reports IsBusy, found through the
+            // The button is disabled while the page's view model reports IsSending, found through the
             // nearest UserControl ancestor rather than the row's own data context.
-            addButton.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.IsBusy")
+            addButton.Bind(InputElement.IsEnabledProperty, new Binding("DataContext.IsSending")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
                 Converter = BoolConverters.Not
@@ -53,7 +54,7 @@ namespace RenraTor.Desktop.Views.Pages
             ToolTip.SetTip(addButton, "Add to space");
             // The command also comes from the page's view model, while the parameter below is the
             // row item itself.
-            addButton.Bind(Button.CommandProperty, new Binding("DataContext.AddToSpaceCommand")
+            addButton.Bind(Button.CommandProperty, new Binding("DataContext.AddMemberCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
             });
@@ -71,37 +72,23 @@ namespace RenraTor.Desktop.Views.Pages
 
         public ChatPageView()
         {
-            InitializeComponent();
-            KeyDown += OnChatKeyDown;
+            BuildLayout();
             // Handlers are added on every DataContext change and never removed, so a view model
             // set twice scrolls twice per request.
             DataContextChanged += (_, _) =>
             {
                 if (DataContext is ChatPageViewModel vm)
                 {
-                    vm.ScrollToBottomRequested += ScrollChatToBottom;
-                    vm.ScrollToMessageRequested += ScrollToMessage;
-                    // Any change to the message list scrolls to the bottom, the same as an
-                    // explicit request.
-                    vm.MessagesChanged += ScrollChatToBottom;
+                    vm.ScrollToEndRequested += ScrollChatToBottom;
                 }
             };
         }
 
         /// <summary>
-        /// Handles keyboard shortcuts.
+        /// Scrolls the thread to its newest message once layout has taken in the change.
         /// </summary>
-        private void OnChatKeyDown(object? sender, KeyEventArgs e)
-        {
-            // Only an exact Ctrl+G matches; Ctrl+Shift+G or other extra modifiers fail the
-            // equality test and pass through.
-            if (e.KeyModifiers == KeyModifiers.Control && e.Key == Key.G)
-            {
-                WindowCommands.ExpandNotesPane.Execute(null);
-                // Marking the event handled keeps the shortcut from reaching parent controls.
-                e.Handled = true;
-            }
-        }
+        private void ScrollChatToBottom(object? sender, EventArgs e) =>
+            Dispatcher.UIThread.Post(() => this.FindControl<ScrollViewer>("ThreadScroll")?.ScrollToEnd(), DispatcherPriority.Background);
 
     }
 }

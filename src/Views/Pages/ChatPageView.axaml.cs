@@ -17,11 +17,6 @@ namespace RenraTor.Desktop.Views.Pages;
 
 public partial class ChatPageView : UserControl
 {
-    public ChatPageView()
-    {
-        BuildLayout();
-    }
-
     private void BuildLayout()
     {
         // One scope is shared by the builders so named parts of the thread can be looked up from
@@ -136,7 +131,7 @@ public partial class ChatPageView : UserControl
         // sees the button while offline but cannot use it.
         create.Bind(IsVisibleProperty, new Binding("CanCreateRoom"));
         create.Bind(IsEnabledProperty, new Binding("!IsOffline"));
-        create.Bind(Button.CommandProperty, new Binding("ShowNewRoomCommand"));
+        create.Bind(Button.CommandProperty, new Binding("StartCreateRoomCommand"));
         headerGrid.Children.Add(create);
 
         // New space form
@@ -184,7 +179,7 @@ public partial class ChatPageView : UserControl
 
         var cancel = new Button { Content = "Cancel" };
         cancel.Classes.Add("ghost");
-        cancel.Bind(Button.CommandProperty, new Binding("CancelNewRoomCommand"));
+        cancel.Bind(Button.CommandProperty, new Binding("CancelCreateRoomCommand"));
         formButtons.Children.Add(cancel);
 
         var createRoom = new Button { Content = "Create Space" };
@@ -224,7 +219,7 @@ public partial class ChatPageView : UserControl
         });
         // The template ignores the item and data: every control inside it gets its values through
         // bindings against the item's data context.
-        rooms.ItemTemplate = new FuncDataTemplate<PortalRoom>((_, _) => BuildRoomItem());
+        rooms.ItemTemplate = new FuncDataTemplate<PortalRoom>((_, _) => (Control)PageLayoutBuilder.BuildVisualTree(null));
         listArea.Children.Add(new ScrollViewer { Content = rooms });
 
         var empty = new StackPanel
@@ -300,9 +295,9 @@ public partial class ChatPageView : UserControl
         titleView.Children.Add(roomTitle);
 
         var rename = CreateIconButton("mdi-pencil-outline", 15, Resource("RenraTorGreyBrush"), "Rename space");
-        rename.Bind(IsVisibleProperty, new Binding("CanRenameRoom"));
+        rename.Bind(IsVisibleProperty, new Binding("IsRoomOwner"));
         rename.Bind(IsEnabledProperty, new Binding("!IsOffline"));
-        rename.Bind(Button.CommandProperty, new Binding("BeginRenameCommand"));
+        rename.Bind(Button.CommandProperty, new Binding("StartRenameCommand"));
         titleView.Children.Add(rename);
 
         var renameView = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto") };
@@ -344,7 +339,7 @@ public partial class ChatPageView : UserControl
         // Column 1 of the title grid is Auto and holds only this bar, so the title gets all the
         // width while nothing is loading.
         Grid.SetColumn(loading, 1);
-        loading.Bind(IsVisibleProperty, new Binding("IsLoadingMessages"));
+        loading.Bind(IsVisibleProperty, new Binding("IsLoadingThread"));
         titleGrid.Children.Add(loading);
 
         // Offline notice
@@ -493,7 +488,7 @@ public partial class ChatPageView : UserControl
             OffContent = "AI Mode"
         };
         Grid.SetColumn(aiMode, 1);
-        aiMode.Bind(ToggleButton.IsCheckedProperty, new Binding("IsAiMode") { Mode = BindingMode.TwoWay });
+        aiMode.Bind(ToggleButton.IsCheckedProperty, new Binding("AiMode") { Mode = BindingMode.TwoWay });
         ToolTip.SetTip(aiMode, "Ask Work AI — answers are grounded in this space's knowledge");
         aiRow.Children.Add(aiMode);
 
@@ -507,7 +502,7 @@ public partial class ChatPageView : UserControl
             Foreground = Resource("RenraTorGreyBrush")
         };
         Grid.SetColumn(grounded, 2);
-        grounded.Bind(IsVisibleProperty, new Binding("IsAiMode"));
+        grounded.Bind(IsVisibleProperty, new Binding("AiMode"));
         aiRow.Children.Add(grounded);
 
         var inputRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
@@ -528,9 +523,9 @@ public partial class ChatPageView : UserControl
         // blocked here, and the button relies on SendCommand's own checks.
         composer.Bind(IsEnabledProperty, new Binding("!IsOffline"));
         var enterToSend = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
-        // The third argument makes the command binding resolve against the composer's data
-        // context; a KeyBinding is not a control, so it has none of its own.
-        enterToSend.Bind(KeyBinding.CommandProperty, new Binding("SendCommand"), composer);
+        // The composer is the binding's source, so the command resolves against the composer's
+        // data context; a KeyBinding is not a control, so it has none of its own.
+        enterToSend.Bind(KeyBinding.CommandProperty, new Binding("DataContext.SendCommand") { Source = composer });
         composer.KeyBindings.Add(enterToSend);
         inputRow.Children.Add(composer);
 
@@ -555,7 +550,7 @@ public partial class ChatPageView : UserControl
 
     /// <summary>
     /// Builds column 2: a header that switches between the member list and the add-member list,
-    /// both in row 1 and switched by IsAddingMember.
+    /// both in row 1 and switched by ShowAddMember.
     /// </summary>
     private Control BuildMembersPanel()
     {
@@ -606,7 +601,7 @@ public partial class ChatPageView : UserControl
             Foreground = Resource("RenraTorNavyBrush"),
             Text = "Team Members"
         };
-        membersTitle.Bind(IsVisibleProperty, new Binding("!IsAddingMember"));
+        membersTitle.Bind(IsVisibleProperty, new Binding("!ShowAddMember"));
         titles.Children.Add(membersTitle);
 
         var addTitle = new TextBlock
@@ -616,11 +611,11 @@ public partial class ChatPageView : UserControl
             Foreground = Resource("RenraTorNavyBrush"),
             Text = "Add Team Member"
         };
-        addTitle.Bind(IsVisibleProperty, new Binding("IsAddingMember"));
+        addTitle.Bind(IsVisibleProperty, new Binding("ShowAddMember"));
         titles.Children.Add(addTitle);
 
         var countText = new TextBlock { FontSize = 10, Foreground = Resource("RenraTorGreyBrush") };
-        countText.Bind(TextBlock.TextProperty, new Binding("MemberCount"));
+        countText.Bind(TextBlock.TextProperty, new Binding("MemberCountDisplay"));
 
         var countBadge = new Border
         {
@@ -629,47 +624,47 @@ public partial class ChatPageView : UserControl
             Padding = new Thickness(6, 1),
             Child = countText
         };
-        countBadge.Bind(IsVisibleProperty, new Binding("!IsAddingMember"));
+        countBadge.Bind(IsVisibleProperty, new Binding("!ShowAddMember"));
         titles.Children.Add(countBadge);
 
         // The add and close buttons share column 2 and have opposite visibility, so only one of
         // them takes the slot at a time.
         var addMember = CreateIconButton("mdi-account-plus-outline", 16, Resource("RenraTorOrangeBrush"), "Add team member (room admins)");
         Grid.SetColumn(addMember, 2);
-        addMember.Bind(IsVisibleProperty, new Binding("!IsAddingMember"));
-        addMember.Bind(IsEnabledProperty, new Binding("CanAddMembers"));
-        addMember.Bind(Button.CommandProperty, new Binding("ShowAddMemberCommand"));
+        addMember.Bind(IsVisibleProperty, new Binding("!ShowAddMember"));
+        addMember.Bind(IsEnabledProperty, new Binding("IsRoomAdmin"));
+        addMember.Bind(Button.CommandProperty, new Binding("OpenAddMemberCommand"));
         headerGrid.Children.Add(addMember);
 
         var closeAdd = CreateIconButton("mdi-close", 16, Resource("RenraTorGreyBrush"), "Close");
         Grid.SetColumn(closeAdd, 2);
-        closeAdd.Bind(IsVisibleProperty, new Binding("IsAddingMember"));
+        closeAdd.Bind(IsVisibleProperty, new Binding("ShowAddMember"));
         closeAdd.Bind(Button.CommandProperty, new Binding("CloseAddMemberCommand"));
         headerGrid.Children.Add(closeAdd);
 
         // Current members
         var members = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<PortalRoomUser>((_, _) => BuildMemberItem())
+            ItemTemplate = new FuncDataTemplate<PortalRoomUser>((_, _) => BuildMemberRow())
         };
         members.Bind(ItemsControl.ItemsSourceProperty, new Binding("Members"));
 
         var membersScroll = new ScrollViewer { Padding = new Thickness(8, 6), Content = members };
         Grid.SetRow(membersScroll, 1);
-        membersScroll.Bind(IsVisibleProperty, new Binding("!IsAddingMember"));
+        membersScroll.Bind(IsVisibleProperty, new Binding("!ShowAddMember"));
         grid.Children.Add(membersScroll);
 
         // Account users that can be added
         var addArea = new Grid();
         Grid.SetRow(addArea, 1);
-        addArea.Bind(IsVisibleProperty, new Binding("IsAddingMember"));
+        addArea.Bind(IsVisibleProperty, new Binding("ShowAddMember"));
         grid.Children.Add(addArea);
 
         var candidates = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<PortalAccountUser>((_, _) => BuildAddableUserItem())
+            ItemTemplate = AddToSpaceItemTemplate
         };
-        candidates.Bind(ItemsControl.ItemsSourceProperty, new Binding("AddableUsers"));
+        candidates.Bind(ItemsControl.ItemsSourceProperty, new Binding("AvailableUsers"));
         addArea.Children.Add(new ScrollViewer { Padding = new Thickness(8, 6), Content = candidates });
 
         var noneLeft = new TextBlock
@@ -685,7 +680,7 @@ public partial class ChatPageView : UserControl
         };
         // Shows when the addable list is empty, which the text describes as everyone on the
         // account already being a member.
-        noneLeft.Bind(IsVisibleProperty, new Binding("!AddableUsers.Count"));
+        noneLeft.Bind(IsVisibleProperty, new Binding("!AvailableUsers.Count"));
         addArea.Children.Add(noneLeft);
 
         return card;

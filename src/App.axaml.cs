@@ -64,6 +64,7 @@ public partial class App : Application
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
         services.AddTransient<PageViewModel, NotesPageViewModel>();
+        services.AddTransient<PageViewModel, ChatPageViewModel>();
         return services;
     }
 

@@ -63,6 +63,9 @@ public partial class App : Application
 
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
+        services.AddTransient<PageViewModel, DashboardPageViewModel>();
+        services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<EditTaskViewModel>();
         return services;
     }
 

@@ -119,7 +119,7 @@ public sealed partial class NewTaskViewModel : ViewModelBase
         _auth = auth;
         // Written to the field, so no change notification fires during construction.
         // InitializeAsync refreshes it.
-        _isOnline = NetworkStatus.IsAvailable;
+        _isOnline = NetworkStatus.IsOnline;
     }
 
     public bool IsOffline => !IsOnline;
@@ -148,7 +148,7 @@ public sealed partial class NewTaskViewModel : ViewModelBase
         // 09:30 tomorrow.
         Start = isTicket ? now : now.AddDays(1);
         End = now.AddDays(1);
-        IsOnline = NetworkStatus.IsAvailable;
+        IsOnline = NetworkStatus.IsOnline;
 
         var user = _auth.User;
         // With no signed-in user, the mode and dates are still set, but nothing loads and
@@ -277,7 +277,7 @@ public sealed partial class NewTaskViewModel : ViewModelBase
         if (user is null) return;
         // Re-read at click time because the flag from load may be stale. Setting it also
         // re-evaluates CanCreate.
-        IsOnline = NetworkStatus.IsAvailable;
+        IsOnline = NetworkStatus.IsOnline;
         if (!IsOnline)
         {
             ErrorMessage = "You're offline. Reconnect to make changes — this needs the portal.";

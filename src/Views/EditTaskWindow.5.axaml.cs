@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -18,11 +19,6 @@ public partial class EditTaskWindow : Window
     /// </summary>
     public static IDataTemplate CommentTemplate { get; } =
         new FuncDataTemplate<object>((_, _) => BuildCommentCard());
-
-    public EditTaskWindow()
-    {
-        InitializeComponent();
-    }
 
     private static Control BuildCommentCard()
     {
@@ -75,7 +71,7 @@ public partial class EditTaskWindow : Window
 
         var author = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("AuthorName"),
+            [!TextBlock.TextProperty] = new Binding("Creator"),
             FontSize = 13,
             FontWeight = FontWeight.SemiBold
         };
@@ -85,7 +81,7 @@ public partial class EditTaskWindow : Window
 
         var timestamp = new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("CreatedAtDisplay"),
+            [!TextBlock.TextProperty] = new Binding("DateDisplay"),
             FontSize = 11,
             VerticalAlignment = VerticalAlignment.Center
         };
@@ -100,7 +96,7 @@ public partial class EditTaskWindow : Window
 
         content.Children.Add(new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding("Body"),
+            [!TextBlock.TextProperty] = new Binding("CommentText"),
             TextWrapping = TextWrapping.Wrap,
             FontSize = 13,
             Foreground = new ImmutableSolidColorBrush(0xFF0F1B26)
@@ -128,7 +124,7 @@ public partial class EditTaskWindow : Window
             Value = iconName,
             FontSize = 14
         };
-        SetResource(icon, Icon.ForegroundProperty, "RenraTorGreyBrush");
+        SetResource(icon, Projektanker.Icons.Avalonia.Icon.ForegroundProperty, "RenraTorGreyBrush");
         button.Content = icon;
 
         return button;

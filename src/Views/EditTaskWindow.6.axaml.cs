@@ -14,27 +14,6 @@ namespace RenraTor.Desktop.Views;
 
 public partial class EditTaskWindow : Window
 {
-    public EditTaskWindow()
-    {
-        InitializeComponent();
-    }
-
-    private void OnDlgDotPressed(object? sender, PointerPressedEventArgs e)
-    {
-        // When the DataContext is not an EditTaskViewModel the press does nothing except write the
-        // actual type, or "null", to the debug output.
-        if (DataContext is EditTaskViewModel vm)
-        {
-            // The command takes no parameter; it is read back afterwards to log the picker state
-            // after it runs.
-            vm.PickDlgStageCommand.Execute(null);
-            System.Diagnostics.Debug.WriteLine($"[RenraTor EditTask] DLG dot pressed. PickerVisible={vm.IsStagePickerVisible} PickerTransition={vm.StagePickerTransition} SelectedDlgStage={vm.SelectedDlgStage}");
-            return;
-        }
-
-        System.Diagnostics.Debug.WriteLine($"[RenraTor EditTask] DLG dot pressed. DataContext was {DataContext?.GetType().FullName ?? "null"}");
-    }
-
     private void OnResizePointerPressed(object? sender, PointerPressedEventArgs e)
     {
         // Only a left-button press starts the drag, so other buttons on the grip pass through

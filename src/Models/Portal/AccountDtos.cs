@@ -23,6 +23,19 @@ public sealed class PortalAccountUser
 
     [JsonPropertyName("user_id")]
     public int UserId { get; set; }
+
+    [JsonPropertyName("first_name")]
+    public string FirstName { get; set; }
+
+    [JsonPropertyName("last_name")]
+    public string LastName { get; set; }
+
+    [JsonPropertyName("email")]
+    public string Email { get; set; }
+
+    /// <summary>"First Last"; empty when both are blank.</summary>
+    [JsonIgnore]
+    public string FullName => $"{FirstName} {LastName}".Trim();
 }
 
 /// <summary>

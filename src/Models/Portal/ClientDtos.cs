@@ -12,6 +12,22 @@ public sealed class PortalClient
 {
     [JsonPropertyName("intClientID")]
     public int ClientId { get; set; }
+
+    [JsonPropertyName("strFirstName")]
+    public string FirstName { get; set; }
+
+    [JsonPropertyName("strLastName")]
+    public string LastName { get; set; }
+
+    [JsonPropertyName("strEmail")]
+    public string Email { get; set; }
+
+    [JsonPropertyName("bitActive")]
+    public bool IsActive { get; set; }
+
+    /// <summary>"First Last".</summary>
+    [JsonIgnore]
+    public string Name => $"{FirstName} {LastName}".Trim();
 }
 
 /// <summary>

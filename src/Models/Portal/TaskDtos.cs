@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Serialization;
 
 namespace RenraTor.Desktop.Models.Portal;
@@ -14,11 +16,228 @@ public sealed class PortalTask
 {
     [JsonPropertyName("task_id")]
     public long TaskId { get; set; }
+
+    /// <summary>The task's title.</summary>
+    [JsonPropertyName("task")]
+    public string Task { get; set; }
+
+    [JsonPropertyName("description")]
+    public string Description { get; set; }
+
+    /// <summary>Status key: "backlog", "new", "inprogress", ... "cancelled", "completed".</summary>
+    [JsonPropertyName("status")]
+    public string Status { get; set; }
+
+    /// <summary>Priority key: "low", "moderate", "important", "urgent" or "critical".</summary>
+    [JsonPropertyName("priority")]
+    public string Priority { get; set; }
+
+    /// <summary>"task" or "ticket".</summary>
+    [JsonPropertyName("task_type")]
+    public string TaskType { get; set; }
+
+    [JsonPropertyName("group_id")]
+    public int GroupId { get; set; }
+
+    [JsonPropertyName("group_name")]
+    public string GroupName { get; set; }
+
+    /// <summary>0 = no milestone.</summary>
+    [JsonPropertyName("milestone_id")]
+    public int MilestoneId { get; set; }
+
+    [JsonPropertyName("company_id")]
+    public int CompanyId { get; set; }
+
+    [JsonPropertyName("company_name")]
+    public string CompanyName { get; set; }
+
+    /// <summary>A ticket's requestor; 0 = none.</summary>
+    [JsonPropertyName("client_id")]
+    public int ClientId { get; set; }
+
+    [JsonPropertyName("service_id")]
+    public int ServiceId { get; set; }
+
+    [JsonPropertyName("creator_id")]
+    public int CreatorId { get; set; }
+
+    [JsonPropertyName("creator")]
+    public string Creator { get; set; }
+
+    [JsonPropertyName("platform_account_id")]
+    public long PlatformAccountId { get; set; }
+
+    [JsonPropertyName("pinned")]
+    public bool Pinned { get; set; }
+
+    [JsonPropertyName("estimated_time")]
+    public string EstimatedTime { get; set; }
+
+    [JsonPropertyName("review_required")]
+    public bool ReviewRequired { get; set; }
+
+    [JsonPropertyName("is_billable")]
+    public bool IsBillable { get; set; }
+
+    /// <summary>Share of the estimate logged so far, 0–100.</summary>
+    [JsonPropertyName("percentage")]
+    public int Percentage { get; set; }
+
+    [JsonPropertyName("start")]
+    public DateTimeOffset Start { get; set; }
+
+    /// <summary>The due date; default when the task has none.</summary>
+    [JsonPropertyName("end")]
+    public DateTimeOffset End { get; set; }
+
+    [JsonPropertyName("creation_date")]
+    public DateTimeOffset CreationDate { get; set; }
+
+    /// <summary>When time was last logged on the task; default when never.</summary>
+    [JsonPropertyName("last_log_date")]
+    public DateTimeOffset LastLogDate { get; set; }
+
+    /// <summary>Staff members assigned to the task (each record's id is what removal takes).</summary>
+    [JsonPropertyName("staff_assignees")]
+    public List<PortalAssignee> StaffAssignees { get; set; } = new();
+
+    /// <summary>Clients assigned to the task.</summary>
+    [JsonPropertyName("client_assignees")]
+    public List<PortalAssignee> ClientAssignees { get; set; } = new();
+
+    /// <summary>The card and row heading (the task's title).</summary>
+    [JsonIgnore]
+    public string Title => Task;
+
+    [JsonIgnore]
+    public string ProjectName => GroupName;
+
+    [JsonIgnore]
+    public bool IsTicket => string.Equals(TaskType, "ticket", StringComparison.OrdinalIgnoreCase);
+
+    [JsonIgnore]
+    public bool IsComplete => string.Equals(Status, "completed", StringComparison.OrdinalIgnoreCase);
+
+    [JsonIgnore]
+    public bool IsCancelled => string.Equals(Status, "cancelled", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>Low 1 … critical 5; 0 for an unknown priority. Higher sorts first.</summary>
+    [JsonIgnore]
+    public int PriorityRank => Priority?.ToLowerInvariant() switch
+    {
+        "low" => 1,
+        "moderate" => 2,
+        "important" => 3,
+        "urgent" => 4,
+        "critical" => 5,
+        _ => 0,
+    };
+
+    /// <summary>The description as one line of plain text.</summary>
+    [JsonIgnore]
+    public string Subtitle => HtmlText.ToPlainText(Description);
+
+    [JsonIgnore]
+    public bool HasSubtitle => !string.IsNullOrWhiteSpace(Subtitle);
+
+    /// <summary>Important, urgent and critical tasks carry their priority as a badge.</summary>
+    [JsonIgnore]
+    public bool HasBadge => PriorityRank >= 3;
+
+    [JsonIgnore]
+    public string BadgeText => Priority?.ToUpperInvariant() ?? string.Empty;
+
+    [JsonIgnore]
+    public bool HasDueDate => End != default;
+
+    /// <summary>e.g. "Due Jan 20".</summary>
+    [JsonIgnore]
+    public string DueLabel => HasDueDate ? "Due " + End.ToLocalTime().ToString("MMM d") : string.Empty;
+
+    /// <summary>e.g. "Jan 20, 2026"; empty without a due date.</summary>
+    [JsonIgnore]
+    public string DueDateText => HasDueDate ? End.ToLocalTime().ToString("MMM d, yyyy") : string.Empty;
+
+    /// <summary>An open task whose due day has passed.</summary>
+    [JsonIgnore]
+    public bool IsPastDue => HasDueDate && !IsComplete && !IsCancelled && End.ToLocalTime().Date < DateTime.Today;
+
+    /// <summary>An open task due today.</summary>
+    [JsonIgnore]
+    public bool IsDueToday => HasDueDate && !IsComplete && !IsCancelled && End.ToLocalTime().Date == DateTime.Today;
+
+    /// <summary>Percent complete, for the "40%" row text.</summary>
+    [JsonIgnore]
+    public int Progress => Percentage;
 }
 
 /// <summary>Request body for <c>POST /api/portal/task/add</c> — a new task or ticket.</summary>
 public sealed class NewTaskRequest
 {
+    [JsonPropertyName("task")]
+    public string Task { get; set; }
+
+    [JsonPropertyName("description")]
+    public string Description { get; set; }
+
+    [JsonPropertyName("status")]
+    public string Status { get; set; }
+
+    [JsonPropertyName("priority")]
+    public string Priority { get; set; }
+
+    /// <summary>"ticket" for a ticket; null for a task.</summary>
+    [JsonPropertyName("task_type")]
+    public string TaskType { get; set; }
+
+    /// <summary>e.g. "8h" or "1:30".</summary>
+    [JsonPropertyName("estimated_time")]
+    public string EstimatedTime { get; set; }
+
+    /// <summary>The platform account.</summary>
+    [JsonPropertyName("account_id")]
+    public long AccountId { get; set; }
+
+    [JsonPropertyName("service_id")]
+    public int ServiceId { get; set; }
+
+    [JsonPropertyName("group_id")]
+    public int GroupId { get; set; }
+
+    [JsonPropertyName("milestone_id")]
+    public int MilestoneId { get; set; }
+
+    [JsonPropertyName("creator_id")]
+    public int CreatorId { get; set; }
+
+    [JsonPropertyName("company_id")]
+    public int CompanyId { get; set; }
+
+    [JsonPropertyName("client_id")]
+    public int ClientId { get; set; }
+
+    [JsonPropertyName("review_required")]
+    public bool ReviewRequired { get; set; }
+
+    [JsonPropertyName("start")]
+    public DateTimeOffset Start { get; set; }
+
+    [JsonPropertyName("end")]
+    public DateTimeOffset End { get; set; }
+
+    [JsonPropertyName("staff_assignees")]
+    public List<NewTaskAssignee> StaffAssignees { get; set; } = new();
+}
+
+/// <summary>One staff member to assign in a <see cref="NewTaskRequest"/>.</summary>
+public sealed class NewTaskAssignee
+{
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("attention")]
+    public bool Attention { get; set; }
 }
 
 /// <summary>
@@ -43,6 +262,39 @@ public sealed class PortalAssignee
 {
     [JsonPropertyName("assignee_id")]
     public long AssigneeId { get; set; }
+
+    [JsonPropertyName("task_id")]
+    public long TaskId { get; set; }
+
+    /// <summary>The staff member's id; 0 on a client record.</summary>
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    /// <summary>The client's id; 0 on a staff record.</summary>
+    [JsonPropertyName("client_id")]
+    public int ClientId { get; set; }
+
+    [JsonPropertyName("name")]
+    public string Name { get; set; }
+
+    [JsonPropertyName("email")]
+    public string Email { get; set; }
+
+    /// <summary>The staff member who leads the task.</summary>
+    [JsonPropertyName("is_leader")]
+    public bool IsLeader { get; set; }
+
+    /// <summary>One- or two-letter initials for the avatar.</summary>
+    [JsonIgnore]
+    public string Initials
+    {
+        get
+        {
+            if (string.IsNullOrWhiteSpace(Name)) return "?";
+            var parts = Name.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            return string.Concat(parts.Take(2).Select(p => p.Substring(0, 1))).ToUpperInvariant();
+        }
+    }
 }
 
 /// <summary>
@@ -56,6 +308,35 @@ public sealed class PortalGroupFile
 {
     [JsonPropertyName("file_id")]
     public int FileId { get; set; }
+
+    [JsonPropertyName("group_id")]
+    public int GroupId { get; set; }
+
+    [JsonPropertyName("task_id")]
+    public long TaskId { get; set; }
+
+    /// <summary>Who uploaded it.</summary>
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("file_name")]
+    public string FileName { get; set; }
+
+    /// <summary>Size in bytes.</summary>
+    [JsonPropertyName("file_size")]
+    public long FileSize { get; set; }
+
+    [JsonPropertyName("upload_date")]
+    public DateTimeOffset UploadDate { get; set; }
+
+    /// <summary>e.g. "512 bytes", "12.5 KB", "3.1 MB".</summary>
+    [JsonIgnore]
+    public string SizeText => FileSize switch
+    {
+        < 1024 => $"{FileSize} bytes",
+        < 1024 * 1024 => $"{FileSize / 1024.0:0.#} KB",
+        _ => $"{FileSize / (1024.0 * 1024.0):0.#} MB",
+    };
 }
 
 /// <summary>
@@ -64,6 +345,18 @@ public sealed class PortalGroupFile
 /// </summary>
 public sealed class FileUploadNotification
 {
+    [JsonPropertyName("task_id")]
+    public long TaskId { get; set; }
+
+    [JsonPropertyName("file_id")]
+    public int FileId { get; set; }
+
+    [JsonPropertyName("file_name")]
+    public string FileName { get; set; }
+
+    /// <summary>The uploader.</summary>
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
 }
 
 /// <summary>
@@ -80,6 +373,15 @@ public sealed class TicketRequest
 /// </summary>
 public sealed class PortalService
 {
+    [JsonPropertyName("service_id")]
+    public int ServiceId { get; set; }
+
+    [JsonPropertyName("name")]
+    public string Name { get; set; }
+
+    /// <summary>Whether time can be logged against it.</summary>
+    [JsonPropertyName("loggable")]
+    public bool Loggable { get; set; }
 }
 
 /// <summary>Result of <c>POST /api/portal/ai/transcribe</c> (body <c>{audio, mimeType}</c>).</summary>

@@ -63,8 +63,9 @@ public partial class App : Application
 
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
-        services.AddTransient<PageViewModel, NotesPageViewModel>();
-        services.AddTransient<PageViewModel, ChatPageViewModel>();
+        services.AddTransient<PageViewModel, DashboardPageViewModel>();
+        services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<EditTaskViewModel>();
         return services;
     }
 

@@ -11,7 +11,6 @@
 //   POST   /api/portal/roomUser/add                PortalRoomUserAdd -> {}
 //   POST   /api/portal/roomUser/update             PortalRoomUser -> {} (the role); 404
 //   DELETE /api/portal/roomUser/{roomUserId}       -> {}; 404
-//   GET    /api/portal/account/{accountId}/users   -> the account's users (user_id, full_name), for the member picker
 //
 // A message sent with "ai_request" waits ("ai_waiting") for an answer. The AI service is not rebuilt
 // here: the first read of the thread that sees the question leaves it waiting, and the next read posts
@@ -142,13 +141,6 @@ public sealed class RoomRoutes : IPortalRoutes
 
         api.MapDelete("/roomUser/{roomUserId:long}", (long roomUserId, PortalStore store) =>
             store["roomUsers"].Remove(roomUserId) ? ApiResults.EmptyObject() : ApiResults.NotFound("Member not found."));
-
-        api.MapGet("/account/{accountId:long}/users", (long accountId, PortalStore store) =>
-            store["users"].FindAll("platformAccountId", accountId).Select(u => new JsonObject
-            {
-                ["user_id"] = u.GetLong("intUserID"),
-                ["full_name"] = FullName(store, u.GetLong("intUserID")),
-            }));
     }
 
     private static JsonObject? FindMessage(PortalStore store, string? chatId) =>

@@ -63,6 +63,7 @@ public partial class App : Application
 
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
+        services.AddTransient<PageViewModel, AiStudioPageViewModel>();
         return services;
     }
 

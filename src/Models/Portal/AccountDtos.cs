@@ -8,6 +8,13 @@ public sealed class PlatformAccount
 {
     [JsonPropertyName("account_id")]
     public long AccountId { get; set; }
+
+    /// <summary>AI tokens the plan allows; 0 for an indefinite licence (with usage also 0).</summary>
+    [JsonPropertyName("ai_token_allowance")]
+    public int AiTokenAllowance { get; set; }
+
+    [JsonPropertyName("ai_token_usage")]
+    public int AiTokenUsage { get; set; }
 }
 
 /// <summary>

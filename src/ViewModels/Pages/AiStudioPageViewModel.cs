@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Markdig;
 using RenraTor.Desktop.Api;
 using RenraTor.Desktop.Auth;
 using RenraTor.Desktop.Models;
@@ -576,11 +577,11 @@ public sealed partial class AiStudioPageViewModel : PageViewModel
         IsUploadingMedia = true; MediaError = null;
         try
         {
-            // The file name without extension becomes the item name. Uploads are always public
+            // The file name without extension becomes the item name. Uploads are always AI-enabled
             // with no description.
             var name = System.IO.Path.GetFileNameWithoutExtension(path);
             var created = await _portal.UploadMediaCatalogAsync(path, name, description: null,
-                    isPublic: true, ct).ConfigureAwait(true);
+                    aiEnabled: true, ct).ConfigureAwait(true);
             // Inserting at 0 keeps the catalog newest first.
             if (created is not null) MediaCatalog.Insert(0, created);
             else MediaError = "Upload failed. Try again or check the file format.";

@@ -44,7 +44,7 @@ public partial class AiStudioPageView : UserControl
             // The resource is observed, not read once, so the brush follows theme changes.
             scheduled.Bind(TextBlock.ForegroundProperty, scheduled.GetResourceObservable("RenraTorGreyBrush"));
             // hh with tt gives a 12-hour clock, so 14:05 shows as 02:05 PM.
-            scheduled.Bind(TextBlock.TextProperty, new Binding("ScheduledAt")
+            scheduled.Bind(TextBlock.TextProperty, new Binding("ScheduleDate")
             {
                 StringFormat = "Scheduled: {0:MM/dd/yyyy hh:mm tt}"
             });
@@ -66,7 +66,7 @@ public partial class AiStudioPageView : UserControl
             Grid.SetColumn(datePicker, 1);
             // TwoWay writes the picked date into the item as soon as it changes, before Reschedule
             // is pressed.
-            datePicker.Bind(DatePicker.SelectedDateProperty, new Binding("ScheduledAt")
+            datePicker.Bind(DatePicker.SelectedDateProperty, new Binding("ScheduleDate")
             {
                 Mode = BindingMode.TwoWay
             });
@@ -83,7 +83,7 @@ public partial class AiStudioPageView : UserControl
             // The row's DataContext is the scheduled item, so the command is looked up on the
             // enclosing ItemsControl's DataContext, the page view model. Moving this row out of an
             // ItemsControl leaves the command unbound.
-            rescheduleButton.Bind(Button.CommandProperty, new Binding("DataContext.RescheduleCommand")
+            rescheduleButton.Bind(Button.CommandProperty, new Binding("DataContext.RescheduleJobCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -102,7 +102,7 @@ public partial class AiStudioPageView : UserControl
                 FontSize = 11
             };
             Grid.SetColumn(cancelButton, 3);
-            cancelButton.Bind(Button.CommandProperty, new Binding("DataContext.CancelCommand")
+            cancelButton.Bind(Button.CommandProperty, new Binding("DataContext.CancelJobCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {

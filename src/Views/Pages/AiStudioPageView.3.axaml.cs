@@ -72,7 +72,7 @@ public partial class AiStudioPageView : UserControl
                 Margin = new Thickness(0, 0, 6, 0)
             };
             Grid.SetColumn(saveButton, 2);
-            saveButton.Bind(Button.CommandProperty, PageCommand("SaveItemCommand"));
+            saveButton.Bind(Button.CommandProperty, PageCommand("SaveMediaCommand"));
             // An empty binding passes the row's entry itself as the parameter, so one page command
             // serves every row.
             saveButton.Bind(Button.CommandParameterProperty, new Binding());
@@ -85,7 +85,7 @@ public partial class AiStudioPageView : UserControl
                 FontSize = 11
             };
             Grid.SetColumn(removeButton, 3);
-            removeButton.Bind(Button.CommandProperty, PageCommand("RemoveItemCommand"));
+            removeButton.Bind(Button.CommandProperty, PageCommand("RemoveMediaCommand"));
             removeButton.Bind(Button.CommandParameterProperty, new Binding());
             grid.Children.Add(removeButton);
 

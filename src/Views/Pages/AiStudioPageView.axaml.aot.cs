@@ -6,6 +6,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -120,7 +121,7 @@ namespace RenraTor.Desktop.Views.Pages {
             view.Styles.Add(codeBlock);
         }
 
-        private static Selector MarkdownDescendant<T>(string? className = null) {
+        private static Selector MarkdownDescendant<T>(string? className = null) where T : StyledElement {
             // Every markdown style is scoped to MarkdownScrollViewer instances carrying the
             // "ai-markdown" class. A viewer without that class keeps the library defaults. Any
             // rename of the class must be matched wherever the viewer is created, or these rules
@@ -206,11 +207,11 @@ namespace RenraTor.Desktop.Views.Pages {
         /// toggles. Each toggle binds two-way, so the view model sees every change at once.
         /// </summary>
         private static Border BuildConfigurationPane() {
-            var costsCheckBox = ContextCheckBox("Include costs", "UseCostsContext");
+            var costsCheckBox = ContextCheckBox("Include costs", "IncludeCosts");
             // Costs can only be chosen while time logs are on. The box is hidden when
-            // UseTimeContext is false, but its bound value is not cleared, so an earlier true
+            // IncludeTimeLogs is false, but its bound value is not cleared, so an earlier true
             // stays set while hidden.
-            costsCheckBox[!Visual.IsVisibleProperty] = new Binding("UseTimeContext");
+            costsCheckBox[!Visual.IsVisibleProperty] = new Binding("IncludeTimeLogs");
 
             return new Border
             {
@@ -234,8 +235,8 @@ namespace RenraTor.Desktop.Views.Pages {
                                     FieldLabel("AI Engine"),
                                     new ComboBox
                                     {
-                                        [!ItemsControl.ItemsSourceProperty] = new Binding("PaneModes"),
-                                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedAiMode") { Mode = BindingMode.TwoWay },
+                                        [!ItemsControl.ItemsSourceProperty] = new Binding("AiEngines"),
+                                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("AiEngine") { Mode = BindingMode.TwoWay },
                                         HorizontalAlignment = HorizontalAlignment.Stretch
                                     }
                                 }
@@ -248,8 +249,8 @@ namespace RenraTor.Desktop.Views.Pages {
                                     FieldLabel("Response Style"),
                                     new ComboBox
                                     {
-                                        [!ItemsControl.ItemsSourceProperty] = new Binding("ResponseStyleModes"),
-                                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedAiResponseStyle") { Mode = BindingMode.TwoWay },
+                                        [!ItemsControl.ItemsSourceProperty] = new Binding("ResponseStyles"),
+                                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("ResponseStyle") { Mode = BindingMode.TwoWay },
                                         HorizontalAlignment = HorizontalAlignment.Stretch
                                     }
                                 }
@@ -262,7 +263,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     FieldLabel("Special Instructions"),
                                     new TextBox
                                     {
-                                        [!TextBox.TextProperty] = new Binding("SpecialInstructions") { Mode = BindingMode.TwoWay },
+                                        [!TextBox.TextProperty] = new Binding("Instructions") { Mode = BindingMode.TwoWay },
                                         AcceptsReturn = true,
                                         Height = 80,
                                         Watermark = "Optional steering for the model…"
@@ -271,28 +272,28 @@ namespace RenraTor.Desktop.Views.Pages {
                             },
                             new Separator(),
                             SectionHeader("CONTEXT SOURCES"),
-                            ContextCheckBox("Use knowledge (media)", "UseKnowledgeContext"),
-                            ContextCheckBox("Use notes", "UseNotesContext"),
-                            ContextCheckBox("Use open tasks", "UseTasksContext"),
-                            ContextCheckBox("Include time logs", "UseTimeContext"),
+                            ContextCheckBox("Use knowledge (media)", "UseKnowledge"),
+                            ContextCheckBox("Use notes", "UseNotes"),
+                            ContextCheckBox("Use open tasks", "UseTasks"),
+                            ContextCheckBox("Include time logs", "IncludeTimeLogs"),
                             costsCheckBox,
                             new StackPanel
                             {
                                 Spacing = 4,
-                                [!Visual.IsVisibleProperty] = new Binding("UseTimeContext"),
+                                [!Visual.IsVisibleProperty] = new Binding("IncludeTimeLogs"),
                                 Children =
                                 {
                                     FieldLabel("Log start"),
                                     new CalendarDatePicker
                                     {
-                                        [!CalendarDatePicker.SelectedDateProperty] = new Binding("UseTimeLogStartFilter") { Mode = BindingMode.TwoWay },
+                                        [!CalendarDatePicker.SelectedDateProperty] = new Binding("LogStart") { Mode = BindingMode.TwoWay },
                                         HorizontalAlignment = HorizontalAlignment.Stretch,
                                         Watermark = "Pick a date"
                                     },
                                     FieldLabel("Log end"),
                                     new CalendarDatePicker
                                     {
-                                        [!CalendarDatePicker.SelectedDateProperty] = new Binding("UseTimeLogEndFilter") { Mode = BindingMode.TwoWay },
+                                        [!CalendarDatePicker.SelectedDateProperty] = new Binding("LogEnd") { Mode = BindingMode.TwoWay },
                                         HorizontalAlignment = HorizontalAlignment.Stretch,
                                         Watermark = "Pick a date"
                                     }
@@ -340,17 +341,23 @@ namespace RenraTor.Desktop.Views.Pages {
                                         new TextBlock
                                         {
                                             // FallbackValue is shown when the binding path cannot
-                                            // resolve, for example when CurrentChatThreadContext
+                                            // resolve, for example when ActiveThread
                                             // is null with no thread chosen.
                                             FontSize = 14,
                                             FontWeight = FontWeight.SemiBold,
-                                            [!TextBlock.TextProperty] = new Binding("CurrentChatThreadContext.Title") { FallbackValue = "(no thread selected)" }
+                                            [!TextBlock.TextProperty] = new Binding("ActiveThread.Title") { FallbackValue = "(no thread selected)" }
                                         },
                                         new TextBlock
                                         {
                                             FontSize = 11,
                                             [!TextBlock.ForegroundProperty] = new DynamicResourceExtension(GreyBrushKey),
-                                            [!TextBlock.TextProperty] = new Binding("CurrentChatModuleKey") { StringFormat = "module: {0}" }
+                                            [!TextBlock.TextProperty] = new Binding("CurrentModule") { StringFormat = "module: {0}" }
+                                        },
+                                        new TextBlock
+                                        {
+                                            FontSize = 11,
+                                            [!TextBlock.ForegroundProperty] = new DynamicResourceExtension(GreyBrushKey),
+                                            [!TextBlock.TextProperty] = new Binding("AiTokenSummary")
                                         }
                                     }
                                 },
@@ -361,13 +368,13 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Orientation = Orientation.Horizontal,
                                     Spacing = 6,
                                     VerticalAlignment = VerticalAlignment.Center,
-                                    [!Visual.IsVisibleProperty] = new Binding("HasCurrentChatThread"),
+                                    [!Visual.IsVisibleProperty] = new Binding("ActiveThread") { Converter = ObjectConverters.IsNotNull },
                                     Children =
                                     {
                                         new Icon
                                         {
                                             // The provider chip and the progress bar both follow
-                                            // HasCurrentChatThread, so neither shows before a
+                                            // ActiveThread, so neither shows before a
                                             // thread is picked.
                                             Value = "mdi-chip",
                                             FontSize = 14,
@@ -378,7 +385,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                             FontSize = 11,
                                             FontWeight = FontWeight.SemiBold,
                                             Foreground = new ImmutableSolidColorBrush(4278202974u),
-                                            [!TextBlock.TextProperty] = new Binding("CurrentChatProviderKey"),
+                                            [!TextBlock.TextProperty] = new Binding("AiEngine"),
                                             VerticalAlignment = VerticalAlignment.Center
                                         }
                                     }
@@ -391,8 +398,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Height = 4,
                                     Minimum = 0,
                                     Maximum = 100,
-                                    [!RangeBase.ValueProperty] = new Binding("CurrentChatGenerationProgress"),
-                                    [!Visual.IsVisibleProperty] = new Binding("HasCurrentChatThread")
+                                    [!Visual.IsVisibleProperty] = new Binding("ActiveThread") { Converter = ObjectConverters.IsNotNull }
                                 }
                             }
                         }
@@ -410,10 +416,10 @@ namespace RenraTor.Desktop.Views.Pages {
                                 {
                                     // The message list and the empty-state panel share the same
                                     // grid cell. The panel overlays the list only when
-                                    // CurrentChatMessages reports no messages.
+                                    // Messages holds no messages.
                                     Content = new ItemsControl
                                     {
-                                        [!ItemsControl.ItemsSourceProperty] = new Binding("CurrentChatMessages"),
+                                        [!ItemsControl.ItemsSourceProperty] = new Binding("Messages"),
                                         ItemTemplate = new FuncDataTemplate<AiChatMessage>((_, _) => XamlClosure_7.Build_1(serviceProvider) as Control)
                                     }
                                 },
@@ -421,15 +427,15 @@ namespace RenraTor.Desktop.Views.Pages {
                                 {
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center,
-                                    [!Visual.IsVisibleProperty] = new Binding("!CurrentChatMessages.HasMessages"),
+                                    [!Visual.IsVisibleProperty] = new Binding("!Messages.Count"),
                                     Spacing = 8,
                                     Children =
                                     {
                                         new TextBlock
                                         {
                                             // This hint shows only while
-                                            // "!CurrentChatMessages.HasMessages" holds, meaning
-                                            // the bound collection must expose HasMessages.
+                                            // "!Messages.Count" holds, that is while the
+                                            // collection is empty.
                                             Text = "Ask me anything.",
                                             FontSize = 16,
                                             Foreground = new ImmutableSolidColorBrush(4285298045u),
@@ -451,7 +457,7 @@ namespace RenraTor.Desktop.Views.Pages {
                     {
                         [Grid.RowProperty] = 2,
                         Margin = new Thickness(0, 8, 0, 0),
-                        [!Visual.IsVisibleProperty] = new Binding("CurrentChatStatusMessage") { Converter = StringConverters.IsNotNullOrEmpty },
+                        [!Visual.IsVisibleProperty] = new Binding("ChatError") { Converter = StringConverters.IsNotNullOrEmpty },
                         Background = new ImmutableSolidColorBrush(4294964173u),
                         BorderBrush = new ImmutableSolidColorBrush(4294962874u),
                         BorderThickness = new Thickness(1),
@@ -459,7 +465,7 @@ namespace RenraTor.Desktop.Views.Pages {
                         Padding = new Thickness(10, 8, 10, 8),
                         Child = new TextBlock
                         {
-                            [!TextBlock.TextProperty] = new Binding("CurrentChatStatusMessage"),
+                            [!TextBlock.TextProperty] = new Binding("ChatError"),
                             Foreground = new ImmutableSolidColorBrush(4286931972u),
                             FontSize = 12
                         }
@@ -477,20 +483,20 @@ namespace RenraTor.Desktop.Views.Pages {
                             {
                                 new TextBox
                                 {
-                                    // PropertyChanged pushes each keystroke to CurrentChatInput,
+                                    // PropertyChanged pushes each keystroke to AiQuery,
                                     // so the Send command sees the latest text without the box
                                     // losing focus. AcceptsReturn is false, so the input stays on
                                     // one line. Input and Send are both disabled while a reply is
                                     // generating, which blocks overlapping sends.
                                     [Grid.ColumnProperty] = 0,
-                                    [!TextBox.TextProperty] = new Binding("CurrentChatInput")
+                                    [!TextBox.TextProperty] = new Binding("AiQuery")
                                     {
                                         Mode = BindingMode.TwoWay,
                                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                                     },
                                     Watermark = "Ask me anything...",
                                     AcceptsReturn = false,
-                                    [!InputElement.IsEnabledProperty] = new Binding("!IsCurrentChatGenerating")
+                                    [!InputElement.IsEnabledProperty] = new Binding("!IsThinking")
                                 },
                                 new ProgressBar
                                 {
@@ -499,7 +505,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Height = 3,
                                     IsIndeterminate = true,
                                     Margin = new Thickness(10, 0, 10, 0),
-                                    [!Visual.IsVisibleProperty] = new Binding("IsCurrentChatGenerating"),
+                                    [!Visual.IsVisibleProperty] = new Binding("IsThinking"),
                                     VerticalAlignment = VerticalAlignment.Center
                                 },
                                 new Button
@@ -508,8 +514,8 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Content = "Send",
                                     Classes = { "primary" },
                                     Padding = new Thickness(20, 8, 20, 8),
-                                    [!Button.CommandProperty] = new Binding("SendAiChatCommand"),
-                                    [!InputElement.IsEnabledProperty] = new Binding("!IsCurrentChatGenerating")
+                                    [!Button.CommandProperty] = new Binding("SendCommand"),
+                                    [!InputElement.IsEnabledProperty] = new Binding("!IsThinking")
                                 }
                             }
                         }
@@ -562,7 +568,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Margin = new Thickness(0, 0, 6, 0),
                                     [ToolTip.TipProperty] = "New thread",
                                     Classes = { "primary" },
-                                    [!Button.CommandProperty] = new Binding("CreateAiChatThreadCommand"),
+                                    [!Button.CommandProperty] = new Binding("NewThreadCommand"),
                                     Content = new Icon { Value = "mdi-plus", FontSize = 14 }
                                 },
                                 new Button
@@ -571,7 +577,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     Padding = new Thickness(6, 4, 6, 4),
                                     FontSize = 11,
                                     [ToolTip.TipProperty] = "Refresh threads",
-                                    [!Button.CommandProperty] = new Binding("RefreshAiChatThreadsCommand"),
+                                    [!Button.CommandProperty] = new Binding("LoadThreadsCommand"),
                                     Content = new Icon { Value = "mdi-refresh", FontSize = 14 }
                                 }
                             }
@@ -581,7 +587,7 @@ namespace RenraTor.Desktop.Views.Pages {
                             [Grid.RowProperty] = 1,
                             Content = new ItemsControl
                             {
-                                [!ItemsControl.ItemsSourceProperty] = new Binding("ChatThreads"),
+                                [!ItemsControl.ItemsSourceProperty] = new Binding("Threads"),
                                 ItemTemplate = new FuncDataTemplate<AiThreadItem>((_, _) => XamlClosure_7.Build_2(serviceProvider) as Control)
                             }
                         }
@@ -591,14 +597,12 @@ namespace RenraTor.Desktop.Views.Pages {
         }
 
         /// <summary>
-        /// This tab is created with IsVisible false, so it is absent from the tab strip even though
-        /// its content is fully built. Its controls reuse the chat-tab settings as the job payload.
+        /// Its controls reuse the chat-tab settings as the job payload.
         /// </summary>
         private static TabItem BuildScheduledJobsTab(IServiceProvider serviceProvider) {
             return new TabItem
             {
                 Header = "Scheduled Jobs",
-                IsVisible = false,
                 Content = new Grid
                 {
                     RowDefinitions = new RowDefinitions("Auto,Auto,*"),
@@ -608,7 +612,7 @@ namespace RenraTor.Desktop.Views.Pages {
                         new Border
                         {
                             // The top card holds a description, a date picker for
-                            // ChatThreadStartDate, and the Schedule button, in three columns.
+                            // NewJobSchedule, and the Schedule button, in three columns.
                             [Grid.RowProperty] = 0,
                             Classes = { "card" },
                             Padding = new Thickness(14),
@@ -645,7 +649,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                     new DatePicker
                                     {
                                         [Grid.ColumnProperty] = 1,
-                                        [!DatePicker.SelectedDateProperty] = new Binding("ChatThreadStartDate") { Mode = BindingMode.TwoWay },
+                                        [!DatePicker.SelectedDateProperty] = new Binding("NewJobSchedule") { Mode = BindingMode.TwoWay },
                                         VerticalAlignment = VerticalAlignment.Center,
                                         Margin = new Thickness(0, 0, 8, 0)
                                     },
@@ -654,7 +658,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                         [Grid.ColumnProperty] = 2,
                                         Content = "Schedule",
                                         Classes = { "primary" },
-                                        [!Button.CommandProperty] = new Binding("ScheduleAiThreadJobCommand")
+                                        [!Button.CommandProperty] = new Binding("ScheduleJobCommand")
                                     }
                                 }
                             }
@@ -662,7 +666,7 @@ namespace RenraTor.Desktop.Views.Pages {
                         new Border
                         {
                             [Grid.RowProperty] = 1,
-                            [!Visual.IsVisibleProperty] = new Binding("ChatThreadScheduleStatus") { Converter = StringConverters.IsNotNullOrEmpty },
+                            [!Visual.IsVisibleProperty] = new Binding("JobsError") { Converter = StringConverters.IsNotNullOrEmpty },
                             Background = new ImmutableSolidColorBrush(4294765546u),
                             BorderBrush = new ImmutableSolidColorBrush(4294030512u),
                             BorderThickness = new Thickness(1),
@@ -671,7 +675,7 @@ namespace RenraTor.Desktop.Views.Pages {
                             Margin = new Thickness(0, 0, 0, 12),
                             Child = new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ChatThreadScheduleStatus"),
+                                [!TextBlock.TextProperty] = new Binding("JobsError"),
                                 Foreground = new ImmutableSolidColorBrush(4290195751u),
                                 FontSize = 12
                             }
@@ -685,7 +689,7 @@ namespace RenraTor.Desktop.Views.Pages {
                             {
                                 Content = new ItemsControl
                                 {
-                                    [!ItemsControl.ItemsSourceProperty] = new Binding("ChatThreadScheduledJobs"),
+                                    [!ItemsControl.ItemsSourceProperty] = new Binding("ScheduledJobs"),
                                     ItemTemplate = new FuncDataTemplate<PortalAiThreadJob>((_, _) => XamlClosure_7.Build_3(serviceProvider) as Control)
                                 }
                             }
@@ -711,7 +715,7 @@ namespace RenraTor.Desktop.Views.Pages {
                     {
                         new Border
                         {
-                            // The upload button is disabled while IsPortalMediaBusy is true, which
+                            // The upload button is disabled while IsUploadingMedia is true, which
                             // blocks overlapping uploads. Refresh stays enabled.
                             [Grid.RowProperty] = 0,
                             Classes = { "card" },
@@ -753,8 +757,8 @@ namespace RenraTor.Desktop.Views.Pages {
                                         Margin = new Thickness(0, 0, 6, 0),
                                         Classes = { "primary" },
                                         [ToolTip.TipProperty] = "Upload media to knowledge library",
-                                        [!Button.CommandProperty] = new Binding("UploadPortalMediaCommand"),
-                                        [!InputElement.IsEnabledProperty] = new Binding("!IsPortalMediaBusy"),
+                                        [!Button.CommandProperty] = new Binding("UploadMediaCommand"),
+                                        [!InputElement.IsEnabledProperty] = new Binding("!IsUploadingMedia"),
                                         Content = new StackPanel
                                         {
                                             Orientation = Orientation.Horizontal,
@@ -775,7 +779,7 @@ namespace RenraTor.Desktop.Views.Pages {
                                         [Grid.ColumnProperty] = 2,
                                         Padding = new Thickness(10, 6, 10, 6),
                                         [ToolTip.TipProperty] = "Refresh media list",
-                                        [!Button.CommandProperty] = new Binding("RefreshPortalMediaCommand"),
+                                        [!Button.CommandProperty] = new Binding("LoadMediaCatalogCommand"),
                                         Content = new Icon { Value = "mdi-refresh", FontSize = 14 }
                                     }
                                 }
@@ -784,7 +788,7 @@ namespace RenraTor.Desktop.Views.Pages {
                         new Border
                         {
                             [Grid.RowProperty] = 1,
-                            [!Visual.IsVisibleProperty] = new Binding("PortalMediaStatusMessage") { Converter = StringConverters.IsNotNullOrEmpty },
+                            [!Visual.IsVisibleProperty] = new Binding("MediaError") { Converter = StringConverters.IsNotNullOrEmpty },
                             Background = new ImmutableSolidColorBrush(4294765546u),
                             BorderBrush = new ImmutableSolidColorBrush(4294030512u),
                             BorderThickness = new Thickness(1),
@@ -793,7 +797,7 @@ namespace RenraTor.Desktop.Views.Pages {
                             Margin = new Thickness(0, 0, 0, 12),
                             Child = new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("PortalMediaStatusMessage"),
+                                [!TextBlock.TextProperty] = new Binding("MediaError"),
                                 Foreground = new ImmutableSolidColorBrush(4290195751u),
                                 FontSize = 12
                             }
@@ -807,7 +811,7 @@ namespace RenraTor.Desktop.Views.Pages {
                             {
                                 Content = new ItemsControl
                                 {
-                                    [!ItemsControl.ItemsSourceProperty] = new Binding("PortalMediaCatalog"),
+                                    [!ItemsControl.ItemsSourceProperty] = new Binding("MediaCatalog"),
                                     ItemTemplate = new FuncDataTemplate<PortalMediaCatalogItem>((_, _) => XamlClosure_7.Build_4(serviceProvider) as Control)
                                 }
                             }

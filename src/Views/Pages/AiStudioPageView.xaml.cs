@@ -7,37 +7,12 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
-using RenraTor.Core.Models;
 using RenraTor.Desktop.ViewModels.Pages;
 
 namespace RenraTor.Desktop.Views.Pages;
 
 public partial class AiStudioPageView : UserControl
 {
-    public AiStudioPageView()
-    {
-        AvaloniaXamlLoader.Load(this);
-
-        foreach (var control in GetAll(this))
-        {
-            if (control is TextBox tb) tb.TextChanged += OnTextChanged;
-        }
-
-        DataContextChanged += (_, _) =>
-        {
-            if (DataContext is AiStudioPageViewModel vm)
-            {
-                // Posting defers the scroll until queued work has run, so the new message has a
-                // chance to be laid out before ScrollToEnd reads the extent.
-                vm.RequestScrollToBottom = () => Dispatcher.UIThread.Post(() =>
-                {
-                    var sv = this.FindControl<ScrollViewer>("MessageScroll");
-                    sv?.ScrollToEnd();
-                });
-            }
-        };
-    }
-
     private void OnTextChanged(object? sender, TextChangedEventArgs e)
     {
         if (sender is TextBox tb)
@@ -73,12 +48,13 @@ public partial class AiStudioPageView : UserControl
             // When this resource is absent, the detail and time lines keep the default foreground.
             var greyBrush = Application.Current?.FindResource("RenraTorGreyBrush") as IBrush;
 
-            var title = new TextBlock
+            var title = new TextBox
             {
                 FontWeight = FontWeight.SemiBold,
-                FontSize = 12
+                FontSize = 12,
+                BorderThickness = new Thickness(0)
             };
-            title.Bind(TextBlock.TextProperty, new Binding("Title"));
+            title.Bind(TextBox.TextProperty, new Binding("Title") { Mode = BindingMode.TwoWay });
             panel.Children.Add(title);
 
             var detail = new TextBlock { FontSize = 10 };
@@ -98,8 +74,9 @@ public partial class AiStudioPageView : UserControl
             };
             panel.Children.Add(actions);
 
-            actions.Children.Add(CreateActionButton("Open", "OpenConversationCommand"));
-            actions.Children.Add(CreateActionButton("Archive", "ArchiveConversationCommand"));
+            actions.Children.Add(CreateActionButton("Open", "SelectThreadCommand"));
+            actions.Children.Add(CreateActionButton("Rename", "RenameThreadCommand"));
+            actions.Children.Add(CreateActionButton("Archive", "ArchiveThreadCommand"));
 
             return border;
         }

@@ -10,11 +10,35 @@ namespace RenraTor.Desktop.Models.Portal;
 /// </summary>
 public sealed class TimeClockEntry
 {
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    /// <summary>True while the shift is open (no clock-out yet).</summary>
+    [JsonPropertyName("clocked_in")]
+    public bool ClockedIn { get; set; }
+
+    [JsonPropertyName("clock_in_time")]
+    public DateTimeOffset ClockInTime { get; set; }
+
+    /// <summary>Time worked so far (open shift) or in all (closed), e.g. "2h 15m".</summary>
+    [JsonPropertyName("work_time_str")]
+    public string WorkTimeStr { get; set; } = string.Empty;
 }
 
 /// <summary>Body of <c>POST /api/portal/timeClock/punch</c> — clocks the user in or out.</summary>
 public sealed class TimeClockPunchRequest
 {
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("platform_account_id")]
+    public long PlatformAccountId { get; set; }
+
+    [JsonPropertyName("type")]
+    public string Type { get; set; } = string.Empty;
+
+    [JsonPropertyName("punch_time")]
+    public DateTimeOffset PunchTime { get; set; }
 }
 
 /// <summary>

@@ -7,7 +7,7 @@ public partial class TimeClockWidget : UserControl
 {
     public TimeClockWidget()
     {
-        // Loads the XAML; its compiled bindings expect a TimeClockViewModel DataContext.
+        // Loads the XAML; its compiled bindings expect a TimeClockWidgetViewModel DataContext.
         InitializeComponent();
     }
 }

@@ -59,10 +59,15 @@ public partial class App : Application
         services.AddSingleton<ResponseCache>();
         services.AddSingleton<HybridDataService>();
         services.AddSingleton<NotificationBadgeService>();
+        services.AddSingleton<IUpdateService, UpdateService>();
         services.AddDbContext<RenraTorDbContext>(o => o.UseSqlite($"Data Source={DbInitializer.DatabasePath()}"));
 
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
+        // The time clock follows AuthState itself (polling while signed in), so one serves every shell.
+        services.AddSingleton<TimeClockWidgetViewModel>();
+        services.AddTransient<PageViewModel, SettingsPageViewModel>();
+        services.AddTransient<PageViewModel, AdminPageViewModel>();
         return services;
     }
 

@@ -23,6 +23,38 @@ public sealed class PortalAccountUser
 
     [JsonPropertyName("user_id")]
     public int UserId { get; set; }
+
+    [JsonPropertyName("first_name")]
+    public string FirstName { get; set; } = string.Empty;
+
+    [JsonPropertyName("last_name")]
+    public string LastName { get; set; } = string.Empty;
+
+    [JsonPropertyName("email")]
+    public string Email { get; set; } = string.Empty;
+
+    /// <summary>The raw role value: "admin", "projectmanager" or "user".</summary>
+    [JsonPropertyName("role")]
+    public string Role { get; set; } = string.Empty;
+
+    [JsonPropertyName("support")]
+    public bool Support { get; set; }
+
+    [JsonIgnore]
+    public string FullName => $"{FirstName} {LastName}".Trim();
+
+    /// <summary>"Alex Admin" → "AA"; the e-mail's first letter when there is no name.</summary>
+    [JsonIgnore]
+    public string Initials
+    {
+        get
+        {
+            var initials = string.Concat(new[] { FirstName, LastName }
+                .Where(n => !string.IsNullOrWhiteSpace(n))
+                .Select(n => char.ToUpperInvariant(n.Trim()[0])));
+            return initials.Length > 0 ? initials : Email.Length > 0 ? Email[..1].ToUpperInvariant() : "?";
+        }
+    }
 }
 
 /// <summary>
@@ -34,11 +66,55 @@ public sealed class PortalAccountSettings
 {
     [JsonPropertyName("account_id")]
     public long AccountId { get; set; }
+
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+
+    [JsonPropertyName("industry")]
+    public string? Industry { get; set; }
+
+    [JsonPropertyName("primary_contact")]
+    public string? PrimaryContact { get; set; }
+
+    [JsonPropertyName("phone")]
+    public string? Phone { get; set; }
+
+    [JsonPropertyName("email")]
+    public string? Email { get; set; }
+
+    [JsonPropertyName("address_line1")]
+    public string? AddressLine1 { get; set; }
+
+    [JsonPropertyName("address_line2")]
+    public string? AddressLine2 { get; set; }
+
+    [JsonPropertyName("city")]
+    public string? City { get; set; }
+
+    [JsonPropertyName("state")]
+    public string? State { get; set; }
+
+    [JsonPropertyName("zip_code")]
+    public string? ZipCode { get; set; }
+
+    [JsonPropertyName("country")]
+    public string? Country { get; set; }
 }
 
 /// <summary>Body of <c>POST /api/portal/accountUser/invite</c> — invites a person to the account.</summary>
 public sealed class PortalAccountInvite
 {
+    [JsonPropertyName("account_id")]
+    public long AccountId { get; set; }
+
+    [JsonPropertyName("first_name")]
+    public string FirstName { get; set; } = string.Empty;
+
+    [JsonPropertyName("last_name")]
+    public string LastName { get; set; } = string.Empty;
+
+    [JsonPropertyName("email")]
+    public string Email { get; set; } = string.Empty;
 }
 
 /// <summary>
@@ -60,5 +136,36 @@ public sealed class PortalInvoice
 public sealed class PortalUserProfile
 {
     [JsonPropertyName("intUserID")]
-    public int UserId { get; set; }
+    public int IntUserID { get; set; }
+
+    [JsonPropertyName("strFirstName")]
+    public string? StrFirstName { get; set; }
+
+    [JsonPropertyName("strLastName")]
+    public string? StrLastName { get; set; }
+
+    [JsonPropertyName("strEmail")]
+    public string? StrEmail { get; set; }
+
+    [JsonPropertyName("strMobilePhone")]
+    public string? StrMobilePhone { get; set; }
+
+    [JsonPropertyName("strAddress")]
+    public string? StrAddress { get; set; }
+
+    [JsonPropertyName("strCity")]
+    public string? StrCity { get; set; }
+
+    [JsonPropertyName("strState")]
+    public string? StrState { get; set; }
+
+    [JsonPropertyName("strZip")]
+    public string? StrZip { get; set; }
+
+    [JsonPropertyName("bitMobileOptIn")]
+    public bool BitMobileOptIn { get; set; }
+
+    /// <summary>A new password, or empty to keep the current one.</summary>
+    [JsonPropertyName("strPassword")]
+    public string? StrPassword { get; set; }
 }

@@ -20,12 +20,7 @@ namespace RenraTor.Desktop.Views.Pages
         /// account type, support flag and the remove action with confirmation.
         /// </summary>
         public static readonly FuncDataTemplate<object> MemberRowTemplate =
-            new FuncDataTemplate<object>((_, _) => BuildMemberRow());
-
-        public AdminPageView()
-        {
-            InitializeComponent();
-        }
+            new FuncDataTemplate<object>((_, _) => BuildUserRow());
 
         /// <summary>
         /// Row templates get the member item as their DataContext, so page-level commands and flags
@@ -55,7 +50,7 @@ namespace RenraTor.Desktop.Views.Pages
         /// Builds one row in a five-column grid: avatar, name and e-mail (the only star column, so
         /// it takes the spare width), account type, support flag and actions.
         /// </summary>
-        private static Control BuildMemberRow()
+        private static Control BuildUserRow()
         {
             var row = new Border
             {
@@ -99,7 +94,7 @@ namespace RenraTor.Desktop.Views.Pages
             Grid.SetColumn(identity, 1);
             var nameText = new TextBlock
             {
-                [!TextBlock.TextProperty] = new Binding("DisplayName"),
+                [!TextBlock.TextProperty] = new Binding("NameDisplay"),
                 FontSize = 13,
                 FontWeight = FontWeight.SemiBold
             };
@@ -130,10 +125,10 @@ namespace RenraTor.Desktop.Views.Pages
             var accountTypeCombo = new ComboBox
             {
                 Width = 170,
-                [!ItemsControl.ItemsSourceProperty] = new Binding("AccountTypes"),
-                [!ComboBox.SelectedItemProperty] = new Binding("SelectedAccountType") { Mode = BindingMode.TwoWay },
+                [!ItemsControl.ItemsSourceProperty] = new Binding("RoleOptions"),
+                [!ComboBox.SelectedItemProperty] = new Binding("SelectedRole") { Mode = BindingMode.TwoWay },
                 DisplayMemberBinding = new Binding("Label"),
-                [!InputElement.IsEnabledProperty] = AdminBinding("CanChangeAccountType")
+                [!InputElement.IsEnabledProperty] = AdminBinding("CanManage")
             };
             accountTypePanel.Children.Add(accountTypeCombo);
             grid.Children.Add(accountTypePanel);
@@ -149,14 +144,14 @@ namespace RenraTor.Desktop.Views.Pages
             var supportLabel = new TextBlock { Text = "SUPPORT" };
             supportLabel.Classes.Add("field-label");
             supportPanel.Children.Add(supportLabel);
-            // Writes straight back to the member's IsSupport; gated by CanManageMembers rather
-            // than CanChangeAccountType.
+            // Writes straight back to the member's Support; gated by CanManage like the account
+            // type.
             var supportSwitch = new ToggleSwitch
             {
-                [!ToggleSwitch.IsCheckedProperty] = new Binding("IsSupport") { Mode = BindingMode.TwoWay },
+                [!ToggleSwitch.IsCheckedProperty] = new Binding("Support") { Mode = BindingMode.TwoWay },
                 OnContent = "Yes",
                 OffContent = "No",
-                [!InputElement.IsEnabledProperty] = AdminBinding("CanManageMembers")
+                [!InputElement.IsEnabledProperty] = AdminBinding("CanManage")
             };
             supportPanel.Children.Add(supportSwitch);
             grid.Children.Add(supportPanel);
@@ -183,7 +178,7 @@ namespace RenraTor.Desktop.Views.Pages
             // parameter, so that view model knows which member to act on.
             var removeButton = new Button
             {
-                [!Visual.IsVisibleProperty] = new Binding("!IsConfirmingRemove"),
+                [!Visual.IsVisibleProperty] = new Binding("!ConfirmingRemove"),
                 [!Button.CommandProperty] = AdminBinding("RequestRemoveCommand"),
                 [!Button.CommandParameterProperty] = new Binding(),
                 [!InputElement.IsEnabledProperty] = new MultiBinding
@@ -191,8 +186,8 @@ namespace RenraTor.Desktop.Views.Pages
                     Converter = BoolConverters.And,
                     Bindings =
                     {
-                        new Binding("CanBeRemoved"),
-                        AdminBinding("CanManageMembers")
+                        new Binding("CanRemove"),
+                        AdminBinding("CanManage")
                     }
                 },
                 Content = new Icon { Value = "mdi-trash-can-outline", FontSize = 16 }
@@ -205,7 +200,7 @@ namespace RenraTor.Desktop.Views.Pages
             {
                 Orientation = Orientation.Horizontal,
                 Spacing = 6,
-                [!Visual.IsVisibleProperty] = new Binding("IsConfirmingRemove")
+                [!Visual.IsVisibleProperty] = new Binding("ConfirmingRemove")
             };
             confirmPanel.Children.Add(new TextBlock
             {

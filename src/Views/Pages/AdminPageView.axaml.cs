@@ -9,5 +9,8 @@ namespace RenraTor.Desktop.Views.Pages
             // Loads the page's markup; named controls stay unset until it runs.
             InitializeComponent();
         }
+
+        /// <summary>The page has no .axaml: its layout is built in code (AdminPageView.axaml.g.cs).</summary>
+        private void InitializeComponent() => BuildLayout(App.Services!, this);
     }
 }

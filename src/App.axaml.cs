@@ -59,14 +59,23 @@ public partial class App : Application
         services.AddSingleton<ResponseCache>();
         services.AddSingleton<HybridDataService>();
         services.AddSingleton<NotificationBadgeService>();
+        services.AddSingleton<IUpdateService, UpdateService>();
         services.AddDbContext<RenraTorDbContext>(o => o.UseSqlite($"Data Source={DbInitializer.DatabasePath()}"));
 
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
+        services.AddTransient<EditTaskViewModel>();
+        // The time clock follows AuthState itself (polling while signed in), so one serves every shell.
+        services.AddSingleton<TimeClockWidgetViewModel>();
+
+        // Pages, in the navigation's order.
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
-        services.AddTransient<EditTaskViewModel>();
+        services.AddTransient<PageViewModel, NotesPageViewModel>();
+        services.AddTransient<PageViewModel, ChatPageViewModel>();
         services.AddTransient<PageViewModel, AiStudioPageViewModel>();
+        services.AddTransient<PageViewModel, SettingsPageViewModel>();
+        services.AddTransient<PageViewModel, AdminPageViewModel>();
         return services;
     }
 

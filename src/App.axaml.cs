@@ -65,7 +65,11 @@ public partial class App : Application
         services.AddTransient<MainWindowViewModel>();
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<PageViewModel, CustomersPageViewModel>();
         services.AddTransient<EditTaskViewModel>();
+        services.AddTransient<AddCustomerDialogViewModel>();
+        services.AddTransient<EditCustomerDialogViewModel>();
+        services.AddTransient<AddClientDialogViewModel>();
         return services;
     }
 

@@ -28,6 +28,13 @@ public sealed class PortalClient
     /// <summary>"First Last".</summary>
     [JsonIgnore]
     public string Name => $"{FirstName} {LastName}".Trim();
+
+    /// <summary>
+    /// Whether the client sees every ticket of the company ("all") rather than only its own; filled
+    /// from the company's <see cref="ClientTicketVisibility"/> rows.
+    /// </summary>
+    [JsonIgnore]
+    public bool AllTickets { get; set; }
 }
 
 /// <summary>
@@ -37,6 +44,12 @@ public sealed class PortalClient
 /// </summary>
 public sealed class ClientTicketVisibility
 {
+    [JsonPropertyName("intClientID")]
+    public int ClientId { get; set; }
+
+    /// <summary>"all" (every ticket of the company) or "own" (only tickets the client submitted).</summary>
+    [JsonPropertyName("visibility")]
+    public string Visibility { get; set; }
 }
 
 /// <summary>

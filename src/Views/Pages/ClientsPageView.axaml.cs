@@ -49,7 +49,7 @@ public partial class ClientsPageView : UserControl
             var created = await dlg.ShowDialog<Models.Portal.PortalClient?>(owner);
             // A cancelled dialog yields null, and nothing is added.
             if (created != null && sender is ClientsPageViewModel list) {
-                list.OnClientAdded(created);
+                await list.OnClientAdded(created);
             }
         } catch (System.Exception ex) {
             ErrorReporter.Capture("OpenAddClient", ex);

@@ -24,6 +24,7 @@ public partial class CustomersPageView : UserControl
         {
             _wired.AddRequested -= OnAddRequested;
             _wired.EditRequested -= OnEditRequested;
+            _wired.OpenTaskRequested -= OnOpenTaskRequested;
         }
 
         _wired = DataContext as CustomersPageViewModel;
@@ -31,6 +32,7 @@ public partial class CustomersPageView : UserControl
         {
             _wired.AddRequested += OnAddRequested;
             _wired.EditRequested += OnEditRequested;
+            _wired.OpenTaskRequested += OnOpenTaskRequested;
         }
     }
 
@@ -56,7 +58,7 @@ public partial class CustomersPageView : UserControl
             var created = await dialog.ShowDialog<Models.Portal.PortalCustomer?>(owner);
             // A null result means nothing was created, so the page is not told.
             if (created is not null && sender is CustomersPageViewModel page)
-                page.OnCustomerAdded(created);
+                await page.OnCustomerAdded(created);
         }
         catch (Exception ex)
         {
@@ -80,11 +82,28 @@ public partial class CustomersPageView : UserControl
 
             // Whether saved or cancelled, refresh the page.
             if (sender is CustomersPageViewModel page)
-                page.OnCustomerEdited();
+                await page.OnCustomerEdited();
         }
         catch (Exception ex)
         {
             ErrorReporter.Capture("OpenEditCustomer", ex);
+        }
+    }
+
+    private async void OnOpenTaskRequested(object? sender, Models.Portal.PortalTask task)
+    {
+        try
+        {
+            if (App.Services is null || TopLevel.GetTopLevel(this) is not Window owner) return;
+            var editor = new EditTaskWindow(App.Services.GetRequiredService<EditTaskViewModel>(), task, task.IsTicket);
+            await editor.ShowDialog<Models.Portal.PortalTask?>(owner);
+            // The task may have been changed, completed or deleted: reload the open tasks.
+            if (sender is CustomersPageViewModel page)
+                await page.RefreshCommand.ExecuteAsync(null);
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.Capture("Customers.OpenTask", ex);
         }
     }
 }

@@ -65,12 +65,16 @@ public partial class App : Application
         services.AddTransient<LoginViewModel>();
         services.AddTransient<MainWindowViewModel>();
         services.AddTransient<EditTaskViewModel>();
+        services.AddTransient<AddCustomerDialogViewModel>();
+        services.AddTransient<EditCustomerDialogViewModel>();
+        services.AddTransient<AddClientDialogViewModel>();
         // The time clock follows AuthState itself (polling while signed in), so one serves every shell.
         services.AddSingleton<TimeClockWidgetViewModel>();
 
         // Pages, in the navigation's order.
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<PageViewModel, CustomersPageViewModel>();
         services.AddTransient<PageViewModel, NotesPageViewModel>();
         services.AddTransient<PageViewModel, ChatPageViewModel>();
         services.AddTransient<PageViewModel, AiStudioPageViewModel>();

@@ -65,6 +65,7 @@ public partial class App : Application
         services.AddTransient<MainWindowViewModel>();
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<PageViewModel, ProjectsPageViewModel>();
         services.AddTransient<EditTaskViewModel>();
         return services;
     }

@@ -36,6 +36,10 @@ public sealed class PortalAccountUser
     /// <summary>"First Last"; empty when both are blank.</summary>
     [JsonIgnore]
     public string FullName => $"{FirstName} {LastName}".Trim();
+
+    /// <summary>The full name, or the email when the name is blank.</summary>
+    [JsonIgnore]
+    public string DisplayName => !string.IsNullOrWhiteSpace(FullName) ? FullName : Email;
 }
 
 /// <summary>

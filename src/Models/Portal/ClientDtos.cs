@@ -47,4 +47,21 @@ public sealed class PortalProjectStaff
 {
     [JsonPropertyName("intUserID")]
     public int UserId { get; set; }
+
+    [JsonPropertyName("strFirstName")]
+    public string FirstName { get; set; }
+
+    [JsonPropertyName("strLastName")]
+    public string LastName { get; set; }
+
+    [JsonPropertyName("strEmail")]
+    public string Email { get; set; }
+
+    /// <summary>"First Last"; empty when both are blank.</summary>
+    [JsonIgnore]
+    public string FullName => $"{FirstName} {LastName}".Trim();
+
+    /// <summary>The full name, or the email when the name is blank.</summary>
+    [JsonIgnore]
+    public string DisplayName => !string.IsNullOrWhiteSpace(FullName) ? FullName : Email;
 }

@@ -227,7 +227,7 @@ public sealed partial class ProjectsPageViewModel : PageViewModel
             return;
         }
 
-        var dialogVm = new EditProjectDialogViewModel(_portal, _auth, editing: null);
+        var dialogVm = new EditProjectDialogViewModel(_portal, _auth, project: null);
         if (!await ShowProjectDialogAsync(dialogVm).ConfigureAwait(true)) return;
 
         StatusMessage = $"Created project {dialogVm.Name.Trim()}.";
@@ -246,7 +246,7 @@ public sealed partial class ProjectsPageViewModel : PageViewModel
             return;
         }
 
-        var dialogVm = new EditProjectDialogViewModel(_portal, _auth, editing: project);
+        var dialogVm = new EditProjectDialogViewModel(_portal, _auth, project: project);
         var confirmed = await ShowProjectDialogAsync(dialogVm).ConfigureAwait(true);
         // A dialog that returns false but reports Changed still causes a reload and the status
         // message.

@@ -76,7 +76,7 @@ public partial class ProjectsPageView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 Foreground = new ImmutableSolidColorBrush(Colors.White)
             };
-            codeText.Bind(TextBlock.TextProperty, new Binding("Code"));
+            codeText.Bind(TextBlock.TextProperty, new Binding("IntGroupId"));
             codeBadge.Child = codeText;
 
             var statusBadge = new Border
@@ -107,12 +107,12 @@ public partial class ProjectsPageView : UserControl
                 MaxLines = 2,
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+            nameText.Bind(TextBlock.TextProperty, new Binding("StrGroupName"));
             UseResource(nameText, TextBlock.ForegroundProperty, "RenraTorNavyBrush");
             body.Children.Add(nameText);
 
             var clientText = new TextBlock { FontSize = 11 };
-            clientText.Bind(TextBlock.TextProperty, new Binding("ClientName"));
+            clientText.Bind(TextBlock.TextProperty, new Binding("StrCompany"));
             UseResource(clientText, TextBlock.ForegroundProperty, "RenraTorGreyBrush");
             body.Children.Add(clientText);
 
@@ -128,8 +128,8 @@ public partial class ProjectsPageView : UserControl
             };
             body.Children.Add(counts);
 
-            counts.Children.Add(CreateCount("STAFF", "StaffCount", 0));
-            counts.Children.Add(CreateCount("TASKS", "TaskCount", 1));
+            counts.Children.Add(CreateCount("STAFF", "IntStaff", 0));
+            counts.Children.Add(CreateCount("TASKS", "TotalTasks", 1));
 
             // Progress
             var progressPanel = new StackPanel
@@ -164,22 +164,22 @@ public partial class ProjectsPageView : UserControl
             Grid.SetColumn(progressValue, 1);
             UseResource(progressValue, TextBlock.ForegroundProperty, "RenraTorGreyBrush");
             var progressRun = new Run();
-            progressRun.Bind(Run.TextProperty, new Binding("Progress"));
-            // The percentage label is built from three inlines. Only the first follows Progress,
+            progressRun.Bind(Run.TextProperty, new Binding("Percentage"));
+            // The percentage label is built from three inlines. Only the first follows Percentage,
             // so a value of 42 reads as "42 %".
             progressValue.Inlines!.Add(progressRun);
             progressValue.Inlines.Add(" ");
             progressValue.Inlines.Add(new Run { Text = "%" });
             progressHeader.Children.Add(progressValue);
 
-            // Maximum is 100, so Progress is read as a percentage, and the bar fills completely at
+            // Maximum is 100, so Percentage is read as a percentage, and the bar fills completely at
             // 100.
             var progressBar = new ProgressBar
             {
                 Maximum = 100,
                 Height = 4
             };
-            progressBar.Bind(ProgressBar.ValueProperty, new Binding("Progress"));
+            progressBar.Bind(ProgressBar.ValueProperty, new Binding("Percentage"));
             UseResource(progressBar, ProgressBar.ForegroundProperty, "RenraTorTealBrush");
             progressPanel.Children.Add(progressBar);
 

@@ -22,7 +22,7 @@ public partial class ProjectsPageView : UserControl
             // The command lives on the page view model, not the task, so the binding climbs to the
             // nearest UserControl and reads its DataContext; the row's own DataContext is the task
             // item.
-            rowButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenTaskCommand")
+            rowButton.Bind(Button.CommandProperty, new Binding("DataContext.EditTaskCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {

@@ -14,7 +14,7 @@ public partial class ProjectsPageView : UserControl
 
     public ProjectsPageView()
     {
-        InitializeComponent();
+        InitializeLayout();
 
         // Wire the editor dialogs once per DataContext change (prevents duplicate
         // subscriptions that would open the editor multiple times).
@@ -63,7 +63,7 @@ public partial class ProjectsPageView : UserControl
             if (owner == null) return;
 
             var dialogVm = App.Services.GetRequiredService<EditTaskViewModel>();
-            var window = new EditTaskWindow(dialogVm, task, editStatus: false);
+            var window = new EditTaskWindow(dialogVm, task, isTicket: false);
             var result = await window.ShowDialog<PortalTask?>(owner);
 
             // A null result means no saved task, so the page is left unchanged.

@@ -20,18 +20,13 @@ namespace RenraTor.Desktop.Views.Pages;
 
 public partial class ProjectsPageView : UserControl
 {
-    public ProjectsPageView()
-    {
-        InitializeLayout();
-    }
-
     private void InitializeLayout()
     {
         AddStyles();
 
         // The grid has no row or column definitions, so the list and the detail share one cell and
-        // overlap. Only one shows at a time because the list is bound to !IsProjectOpen and the
-        // detail to IsProjectOpen.
+        // overlap. Only one shows at a time because the list is bound to !HasSelectedProject and the
+        // detail to HasSelectedProject.
         Content = new Grid
         {
             Margin = new Thickness(24, 24, 24, 24),
@@ -123,6 +118,8 @@ public partial class ProjectsPageView : UserControl
         {
             Setters =
             {
+                // Fluent buttons align left by default; the row spans the list.
+                new Setter(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch),
                 new Setter(TemplatedControl.BackgroundProperty, transparent),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 new Setter(TemplatedControl.PaddingProperty, new Thickness(0)),
@@ -144,6 +141,7 @@ public partial class ProjectsPageView : UserControl
 
     private Control BuildProjectList()
     {
+        var services = new CompiledAvaloniaXaml.XamlIlContext.Context<ProjectsPageView>(null, [], "avares://RenraTor.Desktop/Views/Pages/ProjectsPageView.axaml") { RootObject = this };
         var toolbar = new Border
         {
             [Grid.RowProperty] = 0,
@@ -209,7 +207,7 @@ public partial class ProjectsPageView : UserControl
                         Margin = new Thickness(16, 0, 0, 0),
                         FontSize = 12,
                         Foreground = ResourceBrush("RenraTorGreyBrush"),
-                        [!TextBlock.TextProperty] = new Binding("ProjectSummary")
+                        [!TextBlock.TextProperty] = new Binding("ProjectCountLabel")
                     }
                 }
             }
@@ -272,8 +270,8 @@ public partial class ProjectsPageView : UserControl
             Content = new ItemsControl
             {
                 [!ItemsControl.ItemsSourceProperty] = new Binding("Projects"),
-                ItemsPanel = new FuncTemplate<Panel?>(BuildProjectsItemsPanel),
-                ItemTemplate = new FuncDataTemplate<PortalProject>((_, _) => BuildProjectCard())
+                ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)ProjectsPageContentBuilder.BuildWrapPanel(services)),
+                ItemTemplate = new FuncDataTemplate<PortalProject>((_, _) => (Control)ProjectsPageContentBuilder.BuildContent(services))
             }
         };
 
@@ -283,13 +281,14 @@ public partial class ProjectsPageView : UserControl
         return new Grid
         {
             RowDefinitions = new RowDefinitions("Auto,Auto,*"),
-            [!Visual.IsVisibleProperty] = new Binding("!IsProjectOpen"),
+            [!Visual.IsVisibleProperty] = new Binding("!HasSelectedProject"),
             Children = { toolbar, messages, projects }
         };
     }
 
     private Control BuildProjectDetail()
     {
+        var services = new CompiledAvaloniaXaml.XamlIlContext.Context<ProjectsPageView>(null, [], "avares://RenraTor.Desktop/Views/Pages/ProjectsPageView.axaml") { RootObject = this };
         var header = new Grid
         {
             [Grid.RowProperty] = 0,
@@ -303,7 +302,7 @@ public partial class ProjectsPageView : UserControl
                     // the empty middle column taking the slack.
                     [Grid.ColumnProperty] = 0,
                     Classes = { "outline" },
-                    [!Button.CommandProperty] = new Binding("BackToProjectsCommand"),
+                    [!Button.CommandProperty] = new Binding("BackToListCommand"),
                     [ToolTip.TipProperty] = "Back to projects",
                     Content = new StackPanel
                     {
@@ -340,7 +339,7 @@ public partial class ProjectsPageView : UserControl
                         {
                             // The SelectedProject.* paths yield no value while SelectedProject is
                             // null, so these fields show blank rather than failing.
-                            [!TextBlock.TextProperty] = new Binding("SelectedProject.ProjectCode"),
+                            [!TextBlock.TextProperty] = new Binding("SelectedProject.IntGroupId"),
                             FontSize = 10,
                             FontWeight = FontWeight.SemiBold,
                             Foreground = ResourceBrush("RenraTorGreyBrush"),
@@ -377,7 +376,7 @@ public partial class ProjectsPageView : UserControl
             Foreground = ResourceBrush("RenraTorNavyBrush"),
             Inlines = new InlineCollection
             {
-                new Run { [!Run.TextProperty] = new Binding("SelectedProject.ProgressPercent") },
+                new Run { [!Run.TextProperty] = new Binding("SelectedProject.Percentage") },
                 new Run { Text = "%" }
             }
         };
@@ -399,7 +398,7 @@ public partial class ProjectsPageView : UserControl
                     {
                         // The description below is hidden when null or empty, so a project without
                         // one leaves no blank gap.
-                        [!TextBlock.TextProperty] = new Binding("SelectedProject.Name"),
+                        [!TextBlock.TextProperty] = new Binding("SelectedProject.StrGroupName"),
                         FontSize = 22,
                         FontWeight = FontWeight.SemiBold,
                         Foreground = ResourceBrush("RenraTorNavyBrush"),
@@ -407,17 +406,17 @@ public partial class ProjectsPageView : UserControl
                     },
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("SelectedProject.CompanyName"),
+                        [!TextBlock.TextProperty] = new Binding("SelectedProject.StrCompany"),
                         FontSize = 13,
                         Foreground = ResourceBrush("RenraTorGreyBrush")
                     },
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("SelectedProject.Description"),
+                        [!TextBlock.TextProperty] = new Binding("SelectedProject.StrGroupShortDescription"),
                         FontSize = 12,
                         Foreground = ResourceBrush("RenraTorGreyBrush"),
                         TextWrapping = TextWrapping.Wrap,
-                        [!Visual.IsVisibleProperty] = new Binding("SelectedProject.Description") { Converter = StringConverters.IsNotNullOrEmpty }
+                        [!Visual.IsVisibleProperty] = new Binding("SelectedProject.StrGroupShortDescription") { Converter = StringConverters.IsNotNullOrEmpty }
                     },
                     new Border
                     {
@@ -433,6 +432,22 @@ public partial class ProjectsPageView : UserControl
                             FontSize = 11
                         }
                     },
+                    // Errors raised in detail view (task load, offline edit) show here; the list's
+                    // message panel is hidden while a project is open.
+                    new Border
+                    {
+                        [!Visual.IsVisibleProperty] = new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty },
+                        Background = new ImmutableSolidColorBrush(0xFFFCEBEAu),
+                        CornerRadius = new CornerRadius(4),
+                        Padding = new Thickness(8, 4, 8, 4),
+                        HorizontalAlignment = HorizontalAlignment.Left,
+                        Child = new TextBlock
+                        {
+                            [!TextBlock.TextProperty] = new Binding("ErrorMessage"),
+                            Foreground = new ImmutableSolidColorBrush(0xFFB73127u),
+                            FontSize = 11
+                        }
+                    },
                     new Grid
                     {
                         ColumnDefinitions = new ColumnDefinitions("*,*,*,*,*"),
@@ -440,10 +455,10 @@ public partial class ProjectsPageView : UserControl
                         Children =
                         {
                             StatColumn(0, "STATUS", StatValue("SelectedProject.Status")),
-                            StatColumn(1, "TASKS", StatValue("SelectedProject.TaskCount")),
-                            StatColumn(2, "STAFF", StatValue("SelectedProject.StaffCount")),
+                            StatColumn(1, "TASKS", StatValue("SelectedProject.TotalTasks")),
+                            StatColumn(2, "STAFF", StatValue("SelectedProject.IntStaff")),
                             StatColumn(3, "PROGRESS", progress),
-                            StatColumn(4, "TARGET", StatValue("TargetDateText"))
+                            StatColumn(4, "TARGET", StatValue("SelectedProjectTargetDisplay"))
                         }
                     }
                 }
@@ -461,7 +476,7 @@ public partial class ProjectsPageView : UserControl
             {
                 new TextBlock
                 {
-                    // The task count run is bound to ProjectTasks.Count. It follows the collection
+                    // The task count run is bound to Tasks.Count. It follows the collection
                     // only if that collection raises change notifications.
                     [Grid.ColumnProperty] = 0,
                     VerticalAlignment = VerticalAlignment.Center,
@@ -476,7 +491,7 @@ public partial class ProjectsPageView : UserControl
                         " ",
                         new Run
                         {
-                            [!Run.TextProperty] = new Binding("ProjectTasks.Count"),
+                            [!Run.TextProperty] = new Binding("Tasks.Count"),
                             FontWeight = FontWeight.Normal,
                             Foreground = ResourceBrush("RenraTorGreyBrush")
                         }
@@ -537,13 +552,13 @@ public partial class ProjectsPageView : UserControl
                         Margin = new Thickness(0, 4, 0, 0),
                         Content = new ItemsControl
                         {
-                            [!ItemsControl.ItemsSourceProperty] = new Binding("ProjectTasks"),
-                            ItemTemplate = new FuncDataTemplate<PortalTask>((_, _) => BuildTaskRow())
+                            [!ItemsControl.ItemsSourceProperty] = new Binding("Tasks"),
+                            ItemTemplate = new FuncDataTemplate<PortalTask>((_, _) => (Control)XamlClosure_25.Build_3(services))
                         }
                     },
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("TasksEmptyMessage"),
+                        [!TextBlock.TextProperty] = new Binding("EmptyTasksMessage"),
                         HorizontalAlignment = HorizontalAlignment.Center,
                         VerticalAlignment = VerticalAlignment.Center,
                         Foreground = ResourceBrush("RenraTorGreyBrush"),
@@ -554,7 +569,7 @@ public partial class ProjectsPageView : UserControl
                             Bindings =
                             {
                                 new Binding("!IsLoadingTasks"),
-                                new Binding("!ProjectTasks.Count")
+                                new Binding("!Tasks.Count")
                             }
                         }
                     }
@@ -567,7 +582,7 @@ public partial class ProjectsPageView : UserControl
         return new Grid
         {
             RowDefinitions = new RowDefinitions("Auto,Auto,Auto,*"),
-            [!Visual.IsVisibleProperty] = new Binding("IsProjectOpen"),
+            [!Visual.IsVisibleProperty] = new Binding("HasSelectedProject"),
             Children = { header, summary, tasksHeader, tasks }
         };
     }

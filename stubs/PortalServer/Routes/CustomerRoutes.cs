@@ -2,6 +2,7 @@
 //
 //   GET /api/portal/customers/user?userId&accountId   -> [PortalCustomer] the account's companies
 //   GET /api/portal/customer/{companyId}/clients      -> [PortalClient] of the company
+//   GET /api/portal/customers/getCompanies?userId&accountId -> [PortalCustomer] the account's companies
 
 namespace PortalServer.Routes;
 
@@ -15,5 +16,8 @@ public sealed class CustomerRoutes : IPortalRoutes
 
         api.MapGet("/customer/{companyId:int}/clients", (int companyId, PortalStore store) =>
             store["clients"].FindAll("intCompanyID", companyId));
+
+        api.MapGet("/customers/getCompanies", (int userId, long accountId, PortalStore store) =>
+            store["companies"].FindAll("platform_account_id", accountId));
     }
 }

@@ -162,7 +162,7 @@ public sealed class TasksPageTests : IClassFixture<PortalFixture>
         await vm.OnNavigatedToAsync(CancellationToken.None);
 
         Assert.Equal((await api.GetMyPendingTasksAsync(1, 1)).Count, vm.PendingTasksCount);
-        Assert.Equal(2, vm.ActiveProjectsCount);
+        Assert.Equal(3, vm.ActiveProjectsCount);
         Assert.Equal(2, vm.TeamSize);
         var card = vm.Columns.Single(c => c.Title == "In progress").Tasks.Single(t => t.TaskId == 1);
         PortalTask? opened = null;

@@ -62,6 +62,9 @@ public sealed class PortalAccountUser
             return initials.Length > 0 ? initials : Email.Length > 0 ? Email[..1].ToUpperInvariant() : "?";
         }
     }
+    /// <summary>The full name, or the email when the name is blank.</summary>
+    [JsonIgnore]
+    public string DisplayName => !string.IsNullOrWhiteSpace(FullName) ? FullName : Email;
 }
 
 /// <summary>

@@ -2,6 +2,7 @@
 //
 //   GET /api/portal/customers/user?userId&accountId   -> [PortalCustomer] the account's companies
 //   GET /api/portal/customer/{companyId}/clients      -> [PortalClient] of the company
+//   GET /api/portal/customers/getCompanies?userId&accountId -> [PortalCustomer] the account's companies
 
 using System.Text.Json.Nodes;
 
@@ -121,5 +122,7 @@ public sealed class CustomerRoutes : IPortalRoutes
                 rows.Add(new JsonObject { ["intClientID"] = clientId, ["intCompanyID"] = companyId, ["visibility"] = visibility });
             return ApiResults.EmptyObject();
         });
+        api.MapGet("/customers/getCompanies", (int userId, long accountId, PortalStore store) =>
+            store["companies"].FindAll("platform_account_id", accountId));
     }
 }

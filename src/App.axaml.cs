@@ -66,6 +66,7 @@ public partial class App : Application
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
         services.AddTransient<EditTaskViewModel>();
+        services.AddTransient<PageViewModel, TeamPageViewModel>();
         return services;
     }
 

@@ -401,6 +401,27 @@ public sealed class PortalWorkInProgress
 {
     [JsonPropertyName("progress_id")]
     public Guid ProgressId { get; set; }
+
+    [JsonPropertyName("task_id")]
+    public long TaskId { get; set; }
+
+    /// <summary>The task's title.</summary>
+    [JsonPropertyName("task")]
+    public string Title { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("user_name")]
+    public string UserName { get; set; }
+
+    /// <summary>When the timer was started.</summary>
+    [JsonPropertyName("start_date")]
+    public DateTimeOffset StartDate { get; set; }
+
+    /// <summary>The work time so far, e.g. "1h 05m".</summary>
+    [JsonIgnore]
+    public string Status => $"{(int)(DateTimeOffset.Now - StartDate).TotalHours}h {(DateTimeOffset.Now - StartDate).Minutes:00}m";
 }
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json.Serialization;
 
 namespace RenraTor.Desktop.Models.Portal;
@@ -40,11 +41,78 @@ public sealed class PortalTimeLog
 /// </summary>
 public sealed class InsightsHoursRow
 {
+    /// <summary>The service (activity) name; blank for time logged without one.</summary>
+    [JsonPropertyName("service")]
+    public string Service { get; set; }
+
+    [JsonPropertyName("hours")]
+    public decimal Hours { get; set; }
 }
 
 /// <summary>One team member's summary — rows of <c>GET /api/portal/team/summary</c>.</summary>
 public sealed class PortalTeamSummary
 {
+    [JsonPropertyName("user_id")]
+    public long UserId { get; set; }
+
+    [JsonPropertyName("user_name")]
+    public string UserName { get; set; }
+
+    [JsonPropertyName("email")]
+    public string Email { get; set; }
+
+    /// <summary>The member's workload from their open tasks: "Light", "Normal" or "Heavy".</summary>
+    [JsonPropertyName("workload")]
+    public string Workload { get; set; }
+
+    /// <summary>Open tasks in progress.</summary>
+    [JsonPropertyName("focus_tasks")]
+    public int FocusTasks { get; set; }
+
+    [JsonPropertyName("pinned_tasks")]
+    public int PinnedTasks { get; set; }
+
+    [JsonPropertyName("open_tasks")]
+    public int OpenTasks { get; set; }
+
+    /// <summary>The member's open task of highest priority; 0 = none.</summary>
+    [JsonPropertyName("most_important_task_id")]
+    public long MostImportantTaskId { get; set; }
+
+    [JsonPropertyName("most_important_task")]
+    public string MostImportantTask { get; set; }
+
+    [JsonPropertyName("hours_last_week")]
+    public decimal HoursLastWeek { get; set; }
+
+    /// <summary>Time log entries last week.</summary>
+    [JsonPropertyName("logs_last_week")]
+    public int LogsLastWeek { get; set; }
+
+    [JsonPropertyName("hours_this_week")]
+    public decimal HoursThisWeek { get; set; }
+
+    [JsonPropertyName("logs_this_week")]
+    public int LogsThisWeek { get; set; }
+
+    [JsonIgnore]
+    public bool IsHeavyWorkload => string.Equals(Workload, "Heavy", StringComparison.OrdinalIgnoreCase);
+
+    [JsonIgnore]
+    public bool HasMostImportantTask => MostImportantTaskId > 0;
+
+    /// <summary>e.g. "7.5h".</summary>
+    [JsonIgnore]
+    public string HoursLastWeekText => HoursLastWeek.ToString("0.#", CultureInfo.InvariantCulture) + "h";
+
+    [JsonIgnore]
+    public string LogsLastWeekText => $"{LogsLastWeek} entries";
+
+    [JsonIgnore]
+    public string HoursThisWeekText => HoursThisWeek.ToString("0.#", CultureInfo.InvariantCulture) + "h";
+
+    [JsonIgnore]
+    public string LogsThisWeekText => $"{LogsThisWeek} entries";
 }
 
 /// <summary>
@@ -53,4 +121,25 @@ public sealed class PortalTeamSummary
 /// </summary>
 public sealed class PortalPersonStats
 {
+    /// <summary>Open tasks whose due day has passed.</summary>
+    [JsonPropertyName("past_due")]
+    public int PastDue { get; set; }
+
+    [JsonPropertyName("hours_this_week")]
+    public decimal HoursThisWeek { get; set; }
+
+    [JsonPropertyName("hours_this_month")]
+    public decimal HoursThisMonth { get; set; }
+
+    [JsonPropertyName("hours_last_month")]
+    public decimal HoursLastMonth { get; set; }
+
+    [JsonPropertyName("open_tasks")]
+    public int OpenTasks { get; set; }
+
+    [JsonPropertyName("due_this_week")]
+    public int DueThisWeek { get; set; }
+
+    [JsonPropertyName("due_next_week")]
+    public int DueNextWeek { get; set; }
 }

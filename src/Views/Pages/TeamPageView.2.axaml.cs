@@ -38,7 +38,7 @@ namespace RenraTor.Desktop.Views.Pages
 
             var loadingBar = new ProgressBar { IsIndeterminate = true, Height = 3 };
             // This bar appears only while IsLoading is true. The detail view has its own bar tied
-            // to IsDetailLoading.
+            // to IsLoadingMember.
             loadingBar.Bind(IsVisibleProperty, new Binding("IsLoading"));
             statusPanel.Children.Add(loadingBar);
 
@@ -61,10 +61,10 @@ namespace RenraTor.Desktop.Views.Pages
 
             var teamView = new Grid();
             // The team view and the member detail both sit in row 2. Which one appears depends
-            // only on IsTeamViewVisible and IsMemberDetailVisible, so both overlap if both flags
+            // only on IsOverview and HasMember, so both overlap if both flags
             // are true.
             Grid.SetRow(teamView, 2);
-            teamView.Bind(IsVisibleProperty, new Binding("IsTeamViewVisible"));
+            teamView.Bind(IsVisibleProperty, new Binding("IsOverview"));
 
             var tabs = new TabControl { Padding = new Thickness(0) };
             // TwoWay binding lets a tab click update SelectedTabIndex, and lets the view model
@@ -154,7 +154,7 @@ namespace RenraTor.Desktop.Views.Pages
                 (7, "LAST WEEK"),
                 (8, "CURRENT WEEK"));
 
-            var card = CreateTableCard(header, "No team activity available.", "TeamSummaries",
+            var card = CreateTableCard(header, "No team activity available.", "Members",
                 new FuncDataTemplate<PortalTeamSummary>((_, _) => BuildTeamSummaryRow()));
             Grid.SetRow(card, 1);
 
@@ -255,7 +255,7 @@ namespace RenraTor.Desktop.Views.Pages
             // Row 2 of the root grid is the same row the team view occupies; see the visibility
             // note there.
             Grid.SetRow(detail, 2);
-            detail.Bind(IsVisibleProperty, new Binding("IsMemberDetailVisible"));
+            detail.Bind(IsVisibleProperty, new Binding("HasMember"));
 
             var backButton = new Button
             {
@@ -267,7 +267,7 @@ namespace RenraTor.Desktop.Views.Pages
                 }
             };
             backButton.Classes.Add("iconbtn");
-            backButton.Bind(Button.CommandProperty, new Binding("BackCommand"));
+            backButton.Bind(Button.CommandProperty, new Binding("BackToTeamCommand"));
             ToolTip.SetTip(backButton, "Back to team");
 
             var memberName = new TextBlock
@@ -277,7 +277,7 @@ namespace RenraTor.Desktop.Views.Pages
                 Foreground = AppBrush("RenraTorNavyBrush"),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            memberName.Bind(TextBlock.TextProperty, new Binding("SelectedMember.Name"));
+            memberName.Bind(TextBlock.TextProperty, new Binding("SelectedMember.UserName"));
 
             var titleBar = new StackPanel
             {
@@ -296,7 +296,7 @@ namespace RenraTor.Desktop.Views.Pages
                 Margin = new Thickness(0, 0, 0, 8)
             };
             Grid.SetRow(detailLoadingBar, 1);
-            detailLoadingBar.Bind(IsVisibleProperty, new Binding("IsDetailLoading"));
+            detailLoadingBar.Bind(IsVisibleProperty, new Binding("IsLoadingMember"));
             detail.Children.Add(detailLoadingBar);
 
             // The tile column is fixed at 260 px, and the lists on the left take the remaining
@@ -312,9 +312,9 @@ namespace RenraTor.Desktop.Views.Pages
                     Spacing = 12,
                     Children =
                     {
-                        CreateListCard("Lifetime Hours Spent per Activity", "No logged activity.", "ActivityHours",
+                        CreateListCard("Lifetime Hours Spent per Activity", "No logged activity.", "MemberActivity",
                             new FuncDataTemplate<ActivityHoursBar>((_, _) => BuildActivityHoursBarItem())),
-                        CreateListCard("Focus Tasks", "No focus tasks.", "FocusTasks",
+                        CreateListCard("Focus Tasks", "No focus tasks.", "MemberFocusTasks",
                             new FuncDataTemplate<PortalTask>((_, _) => BuildFocusTaskRow()))
                     }
                 }

@@ -14,19 +14,13 @@ public partial class TeamPageView : UserControl
 {
     private void InitializeComponent()
     {
-        #if DEBUG
-        this.AttachDevTools();
-        #endif
-        AvaloniaXamlLoader.Load(this);
+        BuildLayout();
     }
 
-    private IDataTemplate CreateTaskRowTemplate() =>
-        new FuncDataTemplate<object>((_, _) => BuildTaskRow());
-
     private IDataTemplate CreateWorkloadBarTemplate() =>
-        new FuncDataTemplate<object>((_, _) => BuildWorkloadBar());
+        new FuncDataTemplate<object>((_, _) => BuildActivityHoursBarItem());
 
-    private Control BuildTaskRow()
+    private Control BuildWorkInProgressRow()
     {
         var grid = new Grid
         {
@@ -41,7 +35,7 @@ public partial class TeamPageView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(member, 0);
-        member.Bind(TextBlock.TextProperty, new Binding("MemberName"));
+        member.Bind(TextBlock.TextProperty, new Binding("UserName"));
         grid.Children.Add(member);
 
         var title = new TextBlock
@@ -79,7 +73,7 @@ public partial class TeamPageView : UserControl
         };
         openButton.Classes.Add("iconbtn");
         Grid.SetColumn(openButton, 3);
-        openButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenTaskCommand")
+        openButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenWorkTaskCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -99,7 +93,7 @@ public partial class TeamPageView : UserControl
         };
     }
 
-    private Control BuildWorkloadBar()
+    private Control BuildActivityHoursBarItem()
     {
         var grid = new Grid
         {
@@ -116,7 +110,7 @@ public partial class TeamPageView : UserControl
             Margin = new Thickness(0, 0, 8, 0)
         };
         Grid.SetColumn(label, 0);
-        label.Bind(TextBlock.TextProperty, new Binding("Label"));
+        label.Bind(TextBlock.TextProperty, new Binding("Service"));
         grid.Children.Add(label);
 
         var barPanel = new StackPanel
@@ -142,7 +136,7 @@ public partial class TeamPageView : UserControl
             Foreground = this.FindResource("RenraTorNavyBrush") as IBrush,
             VerticalAlignment = VerticalAlignment.Center
         };
-        value.Bind(TextBlock.TextProperty, new Binding("ValueText"));
+        value.Bind(TextBlock.TextProperty, new Binding("HoursDisplay"));
         barPanel.Children.Add(value);
 
         grid.Children.Add(barPanel);

@@ -17,7 +17,7 @@ public partial class TeamPageView : UserControl
     {
         // Both template arguments are ignored; every row gets a fresh control tree and takes its
         // values only through bindings.
-        return new FuncDataTemplate<object>((_, _) => BuildTaskRow());
+        return new FuncDataTemplate<object>((_, _) => BuildFocusTaskRow());
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ public partial class TeamPageView : UserControl
     /// </summary>
     private IBrush? FindBrush(string key) => this.FindResource(key) as IBrush;
 
-    private Control BuildTaskRow()
+    private Control BuildFocusTaskRow()
     {
         // Title and detail share the free width equally; the note sizes to its text and the button
         // keeps a fixed 40-pixel column.
@@ -84,7 +84,7 @@ public partial class TeamPageView : UserControl
         detailsButton.Classes.Add("iconbtn");
         // The row's DataContext is the task item, so the command is read from the nearest
         // ItemsControl's DataContext instead; a plain path would look for the command on the task.
-        detailsButton.Bind(Button.CommandProperty, new Binding($"DataContext.{nameof(TeamPageViewModel.OpenTaskDetailsCommand)}")
+        detailsButton.Bind(Button.CommandProperty, new Binding($"DataContext.{nameof(TeamPageViewModel.OpenFocusTaskCommand)}")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {

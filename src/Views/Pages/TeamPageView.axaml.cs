@@ -2,6 +2,7 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
 using RenraTor.Desktop.ViewModels;
 using RenraTor.Desktop.ViewModels.Pages;
 using RenraTor.Desktop.Models;
@@ -49,5 +50,21 @@ public partial class TeamPageView : UserControl
             await window.ShowDialog<PortalTask?>(owner);
         }
         catch (Exception ex) { ErrorReporter.Capture("Team.OpenTask", ex); }
+    }
+
+    /// <summary>The overview's member row, built by <see cref="XamlClosure_28.Build_1"/> with this view as the root.</summary>
+    private Control BuildTeamSummaryRow() =>
+        (Control)XamlClosure_28.Build_1(new CompiledAvaloniaXaml.XamlIlContext.Context<TeamPageView>(null, [], XamlClosure_28.BaseUri) { RootObject = this });
+
+    private partial class XamlClosure_28
+    {
+        public const string BaseUri = "avares://RenraTor.Desktop/Views/Pages/TeamPageView.axaml";
+
+        /// <summary>A row's own context over the caller's provider, with the caller's root view.</summary>
+        private static CompiledAvaloniaXaml.XamlIlContext.Context<TeamPageView> CreateContext(IServiceProvider serviceProvider) =>
+            new(serviceProvider, [], BaseUri)
+            {
+                RootObject = (serviceProvider.GetService(typeof(IRootObjectProvider)) as IRootObjectProvider)?.RootObject as TeamPageView
+            };
     }
 }

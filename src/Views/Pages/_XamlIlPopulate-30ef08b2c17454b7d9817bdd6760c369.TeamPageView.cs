@@ -19,7 +19,7 @@ namespace RenraTor.Desktop.Views.Pages
         private partial class XamlClosure_28
         {
             /// <summary>
-            /// Builds one task row and returns its root Border. Each control is created, put under
+            /// Builds one team member row and returns its root Border. Each control is created, put under
             /// its parent, has its properties set, and then its children are built, in that order.
             /// Every BeginInit has a matching EndInit, and every PushParent has a matching
             /// PopParent, nested the same way as the controls. If a new element is added without
@@ -106,7 +106,7 @@ namespace RenraTor.Desktop.Views.Pages
                 ((Avalonia.StyledElement)PopulateTarget12).Classes.Add("iconbtn");
                 Avalonia.Controls.Button PopulateTarget13 = PopulateTarget12;
                 Avalonia.StyledProperty<global::System.Windows.Input.ICommand> BindingTarget0 = Avalonia.Controls.Button.CommandProperty;
-                // The row's own DataContext is a single task item, so the command has to be taken
+                // The row's own DataContext is a single member summary, so the command has to be taken
                 // from elsewhere. This binding climbs to the nearest ItemsControl ancestor (level
                 // 0), reads that control's DataContext, and casts it to TeamPageViewModel. If the
                 // row is hosted in an ItemsControl whose DataContext is another type, or in no
@@ -117,15 +117,15 @@ namespace RenraTor.Desktop.Views.Pages
                     .Ancestor(typeof(Avalonia.Controls.ItemsControl), 0)
                         .Property(Avalonia.StyledElement.DataContextProperty, Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                         .TypeCast<global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel>()
-                        .Property(ReadOnlyProperty("OpenActivityCommand", (global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel _this) => _this.OpenActivityCommand), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ReadOnlyProperty("ViewMemberCommand", (global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel _this) => _this.ViewMemberCommand), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 // The Command binding is attached before CommandParameter. Either way, the command
                 // sees the parameter once both resolve.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget13,BindingTarget0,ProvideValue(ctx, Binding0, Avalonia.Controls.Button.CommandProperty), null);
                 Avalonia.Controls.Button PopulateTarget14 = PopulateTarget13;
                 // An empty compiled binding binds to the current DataContext itself. The command
-                // parameter is therefore the task item this row shows, and the page view model can
-                // tell which task was clicked.
+                // parameter is therefore the member summary this row shows, and the page view model can
+                // tell which member was clicked.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding1 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension();
                 CompiledAvaloniaXaml.XamlDynamicSetters.idi(PopulateTarget14, ProvideValue(ctx, Binding1, Avalonia.Controls.Button.CommandParameterProperty));
                 // The tooltip text is fixed in the layout rather than taken from the view model.
@@ -180,12 +180,12 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget29 = PopulateTarget27;
                 Avalonia.Controls.TextBlock PopulateTargetCasted6 = PopulateTarget29;
                 ctx.PushParent(PopulateTargetCasted6);
-                // The title binds one way to the item's Title. A change to Title on the item
+                // The title binds one way to the item's UserName. A change to UserName on the item
                 // updates the text only if the item raises a property-change notification.
                 Avalonia.Controls.TextBlock PopulateTarget31 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget1 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding2 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("Title", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.Title), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("UserName", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.UserName), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 // The property info built by ReadOnlyProperty has no setter. Bindings on this row
                 // can only read from the item. A two-way binding to any of these paths would have
@@ -214,7 +214,7 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget38 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget2 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding3 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("ProjectLabel", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.ProjectLabel), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("Email", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.Email), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget38,BindingTarget2,ProvideValue(ctx, Binding3, Avalonia.Controls.TextBlock.TextProperty), null);
                 // The project label is smaller (11) and grey, set below the 13-size navy title. It
@@ -254,20 +254,20 @@ namespace RenraTor.Desktop.Views.Pages
                 ctx.PushParent(PopulateTargetCasted6);
                 Avalonia.Controls.TextBlock PopulateTarget51 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget3 = Avalonia.Controls.TextBlock.TextProperty;
-                // The first badge shows StatusBadge in grey and semi-bold.
+                // The first badge shows Workload in grey and semi-bold.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding4 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("StatusBadge", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.StatusBadge), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("Workload", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.Workload), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget51,BindingTarget3,ProvideValue(ctx, Binding4, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 PopulateTargetCasted6.FontWeight = Avalonia.Media.FontWeight.SemiBold;
                 Avalonia.StyledProperty<global::System.Boolean> BindingTarget4 = Avalonia.Visual.IsVisibleProperty;
-                // This visibility binding is the negation of HasStatus. The grey badge shows only
-                // when HasStatus is false, which is the opposite condition from the second badge.
+                // This visibility binding is the negation of IsHeavyWorkload. The grey badge shows only
+                // when IsHeavyWorkload is false, which is the opposite condition from the second badge.
                 // If the two conditions ever came from different properties, both badges, or
                 // neither, could be visible.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding5 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Not().Property(ReadOnlyProperty("HasStatus", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.HasStatus), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Not().Property(ReadOnlyProperty("IsHeavyWorkload", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.IsHeavyWorkload), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTargetCasted6,BindingTarget4,ProvideValue(ctx, Binding5, Avalonia.Visual.IsVisibleProperty), null);
                 Avalonia.Controls.TextBlock PopulateTarget52 = PopulateTargetCasted6;
@@ -284,19 +284,19 @@ namespace RenraTor.Desktop.Views.Pages
                 ctx.PushParent(PopulateTargetCasted6);
                 Avalonia.Controls.TextBlock PopulateTarget58 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget5 = Avalonia.Controls.TextBlock.TextProperty;
-                // The second badge shows the same StatusBadge text in bold. Only the styling
+                // The second badge shows the same Workload text in bold. Only the styling
                 // differs from the first badge.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding6 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("StatusBadge", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.StatusBadge), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("Workload", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.Workload), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget58,BindingTarget5,ProvideValue(ctx, Binding6, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 PopulateTargetCasted6.FontWeight = Avalonia.Media.FontWeight.Bold;
                 Avalonia.StyledProperty<global::System.Boolean> BindingTarget6 = Avalonia.Visual.IsVisibleProperty;
-                // The second badge is visible only when HasStatus is true, the complement of the
+                // The second badge is visible only when IsHeavyWorkload is true, the complement of the
                 // first badge's condition.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding7 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("HasStatus", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.HasStatus), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("IsHeavyWorkload", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.IsHeavyWorkload), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTargetCasted6,BindingTarget6,ProvideValue(ctx, Binding7, Avalonia.Visual.IsVisibleProperty), null);
                 Avalonia.Controls.TextBlock PopulateTarget59 = PopulateTargetCasted6;
@@ -321,9 +321,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget65 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget7 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding8 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("AssigneeText", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.AssigneeText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("FocusTasks", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.FocusTasks), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // AssigneeText is shown exactly as the item provides it. No trimming is set here,
+                // FocusTasks is shown exactly as the item provides it. No trimming is set here,
                 // so overflow in the 0.6 column is clipped.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget65,BindingTarget7,ProvideValue(ctx, Binding8, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
@@ -344,10 +344,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget72 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget8 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding9 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("UpdatedText", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.UpdatedText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("PinnedTasks", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.PinnedTasks), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // UpdatedText is read-only text from the item. Any date formatting is done before
-                // it reaches this binding.
+                // PinnedTasks is a count; the binding turns it into text.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget72,BindingTarget8,ProvideValue(ctx, Binding9, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 ((Avalonia.Layout.Layoutable)PopulateTargetCasted6).VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center;
@@ -367,10 +366,10 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget79 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget9 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding10 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("StartDate", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.StartDate), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("OpenTasks", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.OpenTasks), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // StartDate is bound to a string Text property, so the item supplies it as text
-                // rather than as a date value.
+                // OpenTasks is a count bound to a string Text property; the binding turns it into
+                // text.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget79,BindingTarget9,ProvideValue(ctx, Binding10, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 ((Avalonia.Layout.Layoutable)PopulateTargetCasted6).VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center;
@@ -392,26 +391,26 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.Button PopulateTarget86 = PopulateTargetCasted3;
                 Avalonia.StyledProperty<global::System.Boolean> BindingTarget10 = Avalonia.Visual.IsVisibleProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding11 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("IsReadOnly", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.IsReadOnly), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("HasMostImportantTask", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.HasMostImportantTask), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // The link button's visibility follows the item's IsReadOnly value. When it is
+                // The link button's visibility follows the item's HasMostImportantTask value. When it is
                 // hidden, the column stays at its star width and is simply empty.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget86,BindingTarget10,ProvideValue(ctx, Binding11, Avalonia.Visual.IsVisibleProperty), null);
                 Avalonia.Controls.Button PopulateTarget87 = PopulateTargetCasted3;
                 Avalonia.StyledProperty<global::System.Windows.Input.ICommand> BindingTarget11 = Avalonia.Controls.Button.CommandProperty;
                 // The command uses the same ancestor lookup as the activity button. It reaches the
                 // nearest ItemsControl's DataContext as TeamPageViewModel and takes
-                // OpenTaskCommand, with the same failure mode when that ancestor or type is not
+                // OpenMostImportantTaskCommand, with the same failure mode when that ancestor or type is not
                 // there.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding12 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
                     .Ancestor(typeof(Avalonia.Controls.ItemsControl), 0)
                         .Property(Avalonia.StyledElement.DataContextProperty, Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                         .TypeCast<global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel>()
-                        .Property(ReadOnlyProperty("OpenTaskCommand", (global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel _this) => _this.OpenTaskCommand), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ReadOnlyProperty("OpenMostImportantTaskCommand", (global::RenraTor.Desktop.ViewModels.Pages.TeamPageViewModel _this) => _this.OpenMostImportantTaskCommand), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget87,BindingTarget11,ProvideValue(ctx, Binding12, Avalonia.Controls.Button.CommandProperty), null);
                 Avalonia.Controls.Button PopulateTarget88 = PopulateTarget87;
-                // The parameter is again the row's own task item, taken through an empty binding.
+                // The parameter is again the row's own member summary, taken through an empty binding.
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding13 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension();
                 CompiledAvaloniaXaml.XamlDynamicSetters.idi(PopulateTarget88, ProvideValue(ctx, Binding13, Avalonia.Controls.Button.CommandParameterProperty));
                 ((Avalonia.Controls.Primitives.TemplatedControl)PopulateTarget87).Background = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(Avalonia.Media.Color.FromArgb(0, 255, 255, 255));
@@ -432,12 +431,12 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget92 = PopulateTarget90;
                 PopulateTargetCasted6 = PopulateTarget92;
                 ctx.PushParent(PopulateTargetCasted6);
-                // The link text is TitleClean, not Title, so column 1 and this link can show
-                // different strings for the same task.
+                // The link text is the member's MostImportantTask, while column 1 shows the
+                // member's UserName.
                 Avalonia.Controls.TextBlock PopulateTarget94 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget12 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding14 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("TitleClean", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.TitleClean), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("MostImportantTask", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.MostImportantTask), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget94,BindingTarget12,ProvideValue(ctx, Binding14, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
@@ -480,9 +479,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget107 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget13 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding15 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("DueMain", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.DueMain), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("HoursLastWeekText", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.HoursLastWeekText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // DueMain is the prominent line, semi-bold and navy. It is not trimmed.
+                // HoursLastWeekText is the prominent line, semi-bold and navy. It is not trimmed.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget107,BindingTarget13,ProvideValue(ctx, Binding15, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 PopulateTargetCasted6.FontWeight = Avalonia.Media.FontWeight.SemiBold;
@@ -501,9 +500,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget114 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget14 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding16 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("DueSub", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.DueSub), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("LogsLastWeekText", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.LogsLastWeekText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // DueSub is the secondary line, size 11 and grey, and is trimmed with an ellipsis
+                // LogsLastWeekText is the secondary line, size 11 and grey, and is trimmed with an ellipsis
                 // when it is too long for the column.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget114,BindingTarget14,ProvideValue(ctx, Binding16, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 11d;
@@ -540,9 +539,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget127 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget15 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding17 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("AddLineText", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.AddLineText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("HoursThisWeekText", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.HoursThisWeekText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // AddLineText is the semi-bold navy headline of the added-by column.
+                // HoursThisWeekText is the semi-bold navy headline of the added-by column.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget127,BindingTarget15,ProvideValue(ctx, Binding17, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 12d;
                 PopulateTargetCasted6.FontWeight = Avalonia.Media.FontWeight.SemiBold;
@@ -561,9 +560,9 @@ namespace RenraTor.Desktop.Views.Pages
                 Avalonia.Controls.TextBlock PopulateTarget134 = PopulateTargetCasted6;
                 Avalonia.StyledProperty<global::System.String> BindingTarget16 = Avalonia.Controls.TextBlock.TextProperty;
                 Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension Binding18 = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.CompiledBindingPathBuilder(1)
-                    .Property(ReadOnlyProperty("AddLineSub", (global::RenraTor.Desktop.ViewModels.Pages.TeamTaskItemViewModel _this) => _this.AddLineSub), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(ReadOnlyProperty("LogsThisWeekText", (global::RenraTor.Desktop.Models.Portal.PortalTeamSummary _this) => _this.LogsThisWeekText), Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build());
-                // AddLineSub is the grey secondary line, trimmed to the column width.
+                // LogsThisWeekText is the grey secondary line, trimmed to the column width.
                 Avalonia.AvaloniaObjectExtensions.Bind((Avalonia.AvaloniaObject)PopulateTarget134,BindingTarget16,ProvideValue(ctx, Binding18, Avalonia.Controls.TextBlock.TextProperty), null);
                 PopulateTargetCasted6.FontSize = 11d;
                 Avalonia.Controls.TextBlock PopulateTarget135 = PopulateTargetCasted6;

@@ -75,6 +75,7 @@ public partial class App : Application
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
         services.AddTransient<PageViewModel, ProjectsPageViewModel>();
+        services.AddTransient<PageViewModel, TeamPageViewModel>();
         services.AddTransient<PageViewModel, CustomersPageViewModel>();
         services.AddTransient<PageViewModel, NotesPageViewModel>();
         services.AddTransient<PageViewModel, ChatPageViewModel>();

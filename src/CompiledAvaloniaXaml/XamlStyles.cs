@@ -245,7 +245,9 @@ namespace CompiledAvaloniaXaml {
         /// </summary>
         private static Selector State(Selector selector, string pseudoClass)
         {
-            return Selectors.Class(selector, pseudoClass);
+            // Class adds to a type-and-class selector in place, which would put the state on the
+            // shared base selector of every style; wrapping it in an Or (which takes two) leaves the base as it is.
+            return Selectors.Class(Selectors.Or(selector, selector), pseudoClass);
         }
 
         /// <summary>

@@ -158,6 +158,6 @@ public sealed class AuthService : IAuthService
 
     private sealed class ErrorReply
     {
-        [JsonPropertyName("error")] public string? Error { get; set; }
+        [JsonPropertyName("message")] public string? Error { get; set; }
     }
 }

@@ -7,14 +7,14 @@ namespace PortalServer;
 /// <summary>Common response bodies.</summary>
 public static class ApiResults
 {
-    /// <summary><paramref name="statusCode"/> with body <c>{"error":"..."}</c>.</summary>
+    /// <summary><paramref name="statusCode"/> with body <c>{"message":"..."}</c>.</summary>
     public static IResult Error(int statusCode, string message) =>
-        Results.Json(new JsonObject { ["error"] = message }, statusCode: statusCode);
+        Results.Json(new JsonObject { ["message"] = message }, statusCode: statusCode);
 
-    /// <summary>400 <c>{"error":"..."}</c>.</summary>
+    /// <summary>400 <c>{"message":"..."}</c>.</summary>
     public static IResult BadRequest(string message) => Error(StatusCodes.Status400BadRequest, message);
 
-    /// <summary>404 <c>{"error":"..."}</c>.</summary>
+    /// <summary>404 <c>{"message":"..."}</c>.</summary>
     public static IResult NotFound(string message = "Not found.") => Error(StatusCodes.Status404NotFound, message);
 
     /// <summary>200 with an empty object, <c>{}</c>.</summary>

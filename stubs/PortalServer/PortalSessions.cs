@@ -85,7 +85,7 @@ public static class PortalSessionExtensions
 
     /// <summary>
     /// Adds the check: a request under <c>/api/portal</c> whose endpoint is not marked
-    /// <c>.AllowAnonymous()</c> gets 401 <c>{"error":...}</c> unless it carries a known Bearer token.
+    /// <c>.AllowAnonymous()</c> gets 401 <c>{"message":...}</c> unless it carries a known Bearer token.
     /// A known token is attached to the request for <see cref="CurrentUser"/> on every route.
     /// </summary>
     public static WebApplication UsePortalSessions(this WebApplication app)

@@ -1,8 +1,8 @@
 // Stand-in for the RenraTor Portal WebAPI: sign-in (password, then a one-time MFA code), session and sign-out.
 //
 //   POST /api/portal/auth/login   {"username","password"}       -> 200 {"mfaRequired":true,"userId":1,"destination":"a***@renrator.local"}
-//                                                                   400 / 401 {"error":...}; prints "MFA code for <email>: 123456"
-//   POST /api/portal/auth/mfa     {"userId","pin","remember"}    -> 200 {"token":"...","user":LoginToken}; 401 {"error":"Invalid verification code."}
+//                                                                   400 / 401 {"message":...}; prints "MFA code for <email>: 123456"
+//   POST /api/portal/auth/mfa     {"userId","pin","remember"}    -> 200 {"token":"...","user":LoginToken}; 401 {"message":"Invalid verification code."}
 //   GET  /api/portal/auth/session (Bearer)                       -> 200 LoginToken; 401
 //   POST /api/portal/auth/logout  (Bearer)                       -> 200 {}
 

@@ -80,6 +80,8 @@ public partial class App : Application
         services.AddTransient<PageViewModel, NotesPageViewModel>();
         services.AddTransient<PageViewModel, ChatPageViewModel>();
         services.AddTransient<PageViewModel, AiStudioPageViewModel>();
+        services.AddTransient<PageViewModel, NotificationsPageViewModel>();
+        services.AddTransient<PageViewModel, LogsPageViewModel>();
         services.AddTransient<PageViewModel, SettingsPageViewModel>();
         services.AddTransient<PageViewModel, AdminPageViewModel>();
         return services;

@@ -78,4 +78,14 @@ public sealed class PortalStaffNotification
 /// <summary>Body of <c>POST /api/portal/notifications/list</c> — which activity notifications to load.</summary>
 public sealed class InboxNotificationRequest
 {
+    [JsonPropertyName("intUserID")]
+    public int UserId { get; set; }
+
+    /// <summary>Earliest send date to include.</summary>
+    [JsonPropertyName("dtmStart")]
+    public DateTimeOffset Start { get; set; }
+
+    /// <summary>Latest send date to include.</summary>
+    [JsonPropertyName("dtmEnd")]
+    public DateTimeOffset End { get; set; }
 }

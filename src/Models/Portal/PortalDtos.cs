@@ -597,7 +597,7 @@ public sealed class PortalNotificationRow
         Source = SourceStaff,
         Uid = $"staff-{n.MessageId}",
         Title = n.Title,
-        Summary = FirstLine(n.Message),
+        Summary = FirstLine(HtmlText.ToPlainText(n.Message)),
         Body = n.Message,
         SendDate = n.SendDate,
         Read = n.Read,

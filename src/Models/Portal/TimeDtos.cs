@@ -24,6 +24,26 @@ public sealed class TimeClockEntry
     /// <summary>Time worked so far (open shift) or in all (closed), e.g. "2h 15m".</summary>
     [JsonPropertyName("work_time_str")]
     public string WorkTimeStr { get; set; } = string.Empty;
+
+    [JsonPropertyName("first_name")]
+    public string? FirstName { get; set; }
+
+    [JsonPropertyName("last_name")]
+    public string? LastName { get; set; }
+
+    /// <summary>Default while the shift is open.</summary>
+    [JsonPropertyName("clock_out_time")]
+    public DateTimeOffset ClockOutTime { get; set; }
+
+    [JsonPropertyName("work_time_minutes")]
+    public double WorkTimeMinutes { get; set; }
+
+    /// <summary>True when the shift was never clocked out.</summary>
+    [JsonPropertyName("missed_clockout")]
+    public bool MissedClockout { get; set; }
+
+    [JsonPropertyName("note")]
+    public string? Note { get; set; }
 }
 
 /// <summary>Body of <c>POST /api/portal/timeClock/punch</c> — clocks the user in or out.</summary>
@@ -48,6 +68,17 @@ public sealed class TimeClockPunchRequest
 /// </summary>
 public sealed class PunchRangeRequest
 {
+    [JsonPropertyName("platform_account_id")]
+    public long AccountId { get; set; }
+
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    [JsonPropertyName("start")]
+    public DateTimeOffset Start { get; set; }
+
+    [JsonPropertyName("end")]
+    public DateTimeOffset End { get; set; }
 }
 
 /// <summary>
@@ -56,6 +87,37 @@ public sealed class PunchRangeRequest
 /// </summary>
 public sealed class PortalTimeLog
 {
+    [JsonPropertyName("log_date")]
+    public DateTime LogDate { get; set; }
+
+    /// <summary>Who logged the time.</summary>
+    [JsonPropertyName("user_name")]
+    public string? UserName { get; set; }
+
+    /// <summary>The customer the task belongs to.</summary>
+    [JsonPropertyName("company_name")]
+    public string? CompanyName { get; set; }
+
+    /// <summary>The project the task belongs to.</summary>
+    [JsonPropertyName("group_name")]
+    public string? GroupName { get; set; }
+
+    [JsonPropertyName("task_name")]
+    public string? TaskName { get; set; }
+
+    /// <summary>The service (activity) logged; blank for time logged without one.</summary>
+    [JsonPropertyName("service_name")]
+    public string? ServiceName { get; set; }
+
+    [JsonPropertyName("total_minutes")]
+    public int TotalMinutes { get; set; }
+
+    [JsonPropertyName("note")]
+    public string? Note { get; set; }
+
+    /// <summary>The logged time, e.g. "2h 30m" or "45m".</summary>
+    [JsonIgnore]
+    public string LogTimeDisplay => TotalMinutes < 60 ? $"{TotalMinutes}m" : $"{TotalMinutes / 60}h {TotalMinutes % 60}m";
 }
 
 /// <summary>

@@ -44,6 +44,8 @@ public sealed partial class NotificationItemViewModel : ViewModelBase
     public string Title => Row.Title ?? string.Empty;
     public string Summary => Row.Summary ?? string.Empty;
     public string Body => Row.Body ?? string.Empty;
+    /// <summary>The body as plain text, for the reading pane.</summary>
+    public string BodyText => HtmlText.ToPlainText(Body);
     public string FromName => Row.FromName;
     public bool FromAgent => Row.FromAgent;
 

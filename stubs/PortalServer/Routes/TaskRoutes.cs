@@ -158,7 +158,7 @@ public sealed class TaskRoutes : IPortalRoutes
         api.MapPost("/taskAssignee/addStaff", (long taskId, int userId, PortalStore store) =>
             store["tasks"].Find(taskId) is null || store["users"].Find(userId) is null
                 ? ApiResults.NotFound("No such task or user.")
-                : Results.Json(AddAssignee(store, taskId, userId, 0)));
+                : Results.Json(NotificationRoutes.TaskAssigned(store, taskId, userId, AddAssignee(store, taskId, userId, 0))));
 
         api.MapPost("/taskAssignee/addClient", (long taskId, int clientId, PortalStore store) =>
             store["tasks"].Find(taskId) is null || store["clients"].Find(clientId) is null

@@ -63,7 +63,7 @@ public sealed class TimeClockRoutes : IPortalRoutes
         DateTimeOffset.TryParse(row.GetString(field), CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : null;
 
     /// <summary>Adds work_time_str: the time since clock-in for an open punch, the worked time for a closed one.</summary>
-    private static JsonObject WithWorkTime(JsonObject punch)
+    internal static JsonObject WithWorkTime(JsonObject punch)
     {
         var start = ReadTime(punch, "clock_in_time") ?? DateTimeOffset.Now;
         var end = punch.GetBool("clocked_in") == true ? DateTimeOffset.Now : ReadTime(punch, "clock_out_time") ?? start;

@@ -74,6 +74,7 @@ public partial class App : Application
         // Pages, in the navigation's order.
         services.AddTransient<PageViewModel, DashboardPageViewModel>();
         services.AddTransient<PageViewModel, TasksPageViewModel>();
+        services.AddTransient<PageViewModel, TicketsPageViewModel>();
         services.AddTransient<PageViewModel, ProjectsPageViewModel>();
         services.AddTransient<PageViewModel, TeamPageViewModel>();
         services.AddTransient<PageViewModel, CustomersPageViewModel>();

@@ -170,6 +170,89 @@ public sealed class PortalTask
     /// <summary>Percent complete, for the "40%" row text.</summary>
     [JsonIgnore]
     public int Progress => Percentage;
+
+    /// <summary>A ticket's tags, e.g. "billing".</summary>
+    [JsonPropertyName("tags")]
+    public List<string> Tags { get; set; } = new();
+
+    // Ticket rows (the Tickets page).
+
+    /// <summary>e.g. "#12".</summary>
+    [JsonIgnore]
+    public string TicketNumber => $"#{TaskId}";
+
+    /// <summary>The customer and, when there is one, the project: "Acme Manufacturing / Website Refresh".</summary>
+    [JsonIgnore]
+    public string SubjectLine => string.Join(" / ", new[] { CompanyName, GroupName }.Where(s => !string.IsNullOrWhiteSpace(s)));
+
+    /// <summary>The first staff assignee, with "+N" for the others; empty when none.</summary>
+    [JsonIgnore]
+    public string AssignedTeamMemberDisplay => StaffAssignees.Count switch
+    {
+        0 => string.Empty,
+        1 => StaffAssignees[0].Name,
+        _ => $"{StaffAssignees[0].Name} +{StaffAssignees.Count - 1}",
+    };
+
+    /// <summary>Every staff assignee's name.</summary>
+    [JsonIgnore]
+    public string AssigneeTooltip => string.Join(", ", StaffAssignees.Select(a => a.Name));
+
+    [JsonIgnore]
+    public string StatusDisplay => StatusLabel(Status);
+
+    /// <summary>e.g. "In progress — created Jan 5, 2026 by Alex Admin".</summary>
+    [JsonIgnore]
+    public string Tooltip => $"{StatusDisplay} — created {CreationDate.ToLocalTime():MMM d, yyyy}" + (string.IsNullOrWhiteSpace(Creator) ? "" : $" by {Creator}");
+
+    [JsonIgnore]
+    public Avalonia.Media.IBrush StatusBrush => Avalonia.Media.Brush.Parse(Status?.ToLowerInvariant() switch
+    {
+        "new" => "#1A8C9C",
+        "inprogress" => "#2F6FD0",
+        "pendingreview" or "inreview" or "testing" => "#7A4FC4",
+        "waitingcustomer" or "waitingteammember" => "#D9822B",
+        "completed" => "#1F9D55",
+        _ => "#5B6B7C",
+    });
+
+    /// <summary>"Low" … "Critical".</summary>
+    [JsonIgnore]
+    public string PriorityDisplay => string.IsNullOrEmpty(Priority) ? string.Empty : char.ToUpperInvariant(Priority[0]) + Priority[1..].ToLowerInvariant();
+
+    [JsonIgnore]
+    public string PriorityTooltip => $"Priority: {PriorityDisplay}";
+
+    [JsonIgnore]
+    public Avalonia.Media.IBrush PriorityBrush => Avalonia.Media.Brush.Parse(PriorityRank switch
+    {
+        5 => "#B73127",
+        4 => "#D9532B",
+        3 => "#D9822B",
+        2 => "#2F6FD0",
+        _ => "#5B6B7C",
+    });
+
+    /// <summary>The row's dot: red when past due, else the status colour.</summary>
+    [JsonIgnore]
+    public Avalonia.Media.IBrush SwatchBrush => IsPastDue ? Avalonia.Media.Brush.Parse("#B73127") : StatusBrush;
+
+    /// <summary>The display name of a status key: "inprogress" → "In progress".</summary>
+    public static string StatusLabel(string status) => status?.ToLowerInvariant() switch
+    {
+        "backlog" => "Backlog",
+        "new" => "New",
+        "inprogress" => "In progress",
+        "pendingreview" => "Pending review",
+        "testing" => "Testing",
+        "waitingcustomer" => "Waiting on customer",
+        "waitingteammember" => "Waiting on team member",
+        "inreview" => "In review",
+        "onhold" => "On hold",
+        "cancelled" => "Cancelled",
+        "completed" => "Completed",
+        _ => status ?? string.Empty,
+    };
 }
 
 /// <summary>Request body for <c>POST /api/portal/task/add</c> — a new task or ticket.</summary>
@@ -365,6 +448,49 @@ public sealed class FileUploadNotification
 /// </summary>
 public sealed class TicketRequest
 {
+    [JsonPropertyName("account_id")]
+    public long AccountId { get; set; }
+
+    /// <summary>The user looking tickets up.</summary>
+    [JsonPropertyName("user_id")]
+    public int UserId { get; set; }
+
+    /// <summary>Status keys to list; empty = every open status. Open lookup only.</summary>
+    [JsonPropertyName("statuses")]
+    public List<string> Statuses { get; set; } = new();
+
+    /// <summary>0 = every customer.</summary>
+    [JsonPropertyName("company_id")]
+    public int CompanyId { get; set; }
+
+    /// <summary>Part of an assigned team member's name.</summary>
+    [JsonPropertyName("team_member")]
+    public string TeamMember { get; set; }
+
+    /// <summary>Searched in the ticket's number, title, description and customer.</summary>
+    [JsonPropertyName("keyword")]
+    public string Keyword { get; set; }
+
+    [JsonPropertyName("tags")]
+    public List<string> Tags { get; set; } = new();
+
+    /// <summary>Every tag must be on the ticket (else any one).</summary>
+    [JsonPropertyName("match_all_tags")]
+    public bool MatchAllTags { get; set; }
+
+    /// <summary>Creation day range, both days included.</summary>
+    [JsonPropertyName("created_from")]
+    public DateTimeOffset? CreatedFrom { get; set; }
+
+    [JsonPropertyName("created_to")]
+    public DateTimeOffset? CreatedTo { get; set; }
+
+    /// <summary>Completion day range, both days included.</summary>
+    [JsonPropertyName("completed_from")]
+    public DateTimeOffset? CompletedFrom { get; set; }
+
+    [JsonPropertyName("completed_to")]
+    public DateTimeOffset? CompletedTo { get; set; }
 }
 
 /// <summary>

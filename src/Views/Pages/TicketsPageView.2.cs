@@ -14,7 +14,7 @@ namespace RenraTor.Desktop.Views.Pages;
 
 public partial class TicketsPageView : UserControl
 {
-	private partial class TicketsPageXamlBuilders
+	private static partial class TicketsPageXamlBuilders
 	{
 		public static object BuildWrapPanel(IServiceProvider serviceProvider)
 		{

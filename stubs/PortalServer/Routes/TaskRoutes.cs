@@ -102,6 +102,9 @@ public sealed class TaskRoutes : IPortalRoutes
             // Assignees are changed through their own routes, not with the task.
             body.Remove("staff_assignees");
             body.Remove("client_assignees");
+            // The ticket lookup filters completed tickets by the day they were completed.
+            if (body.GetString("status") == "completed" && store["tasks"].Find(taskId).GetString("status") != "completed")
+                body["completed_date"] = DateTimeOffset.UtcNow;
             return store["tasks"].Update(taskId, body) is { } updated
                 ? Results.Json(Compose(store, updated))
                 : ApiResults.NotFound("No such task.");

@@ -52,7 +52,7 @@ public static class DbInitializer
     public static string DatabasePath()
     {
         var dir = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
             "RenraTor",
             "Desktop");
         // SQLite cannot create a file in a folder that does not exist, so the folder is made

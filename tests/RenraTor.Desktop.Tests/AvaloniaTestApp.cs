@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(RenraTor.Desktop.Tests.AvaloniaTestApp))]
+// NetworkStatus is process-wide: a class that takes the Portal offline must not race the others.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RenraTor.Desktop.Tests;
 

@@ -44,10 +44,6 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     public event EventHandler? SignedOut;
 
-    /// <summary>Shows the page with this NavKey, if it is registered.</summary>
-    public void Navigate(string navKey) =>
-        SelectedPage = Pages.FirstOrDefault(p => p.NavKey == navKey) ?? SelectedPage;
-
     partial void OnSelectedPageChanged(PageViewModel? value)
     {
         _navigation?.Cancel();

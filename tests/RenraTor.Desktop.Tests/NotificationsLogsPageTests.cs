@@ -75,8 +75,9 @@ public sealed class NotificationsLogsPageTests : IClassFixture<PortalFixture>
         var (vm, badge, api) = await OpenNotificationsAsync();
 
         vm.Selected = Item(vm, "Task due tomorrow");
-        await Until(() => vm.Selected.IsRead && badge.UnreadCount == 2);
-        Assert.Equal(2, vm.UnreadCount);
+        Assert.Equal((true, 2, 2), (vm.Selected.IsRead, vm.UnreadCount, badge.UnreadCount));
+        // The row changes at once; the server's mark may still be on its way.
+        for (var i = 0; i < 200 && await api.GetUnreadNotificationCountAsync() != 2; i++) await Task.Delay(25);
         Assert.Equal(2, await api.GetUnreadNotificationCountAsync());
 
         await vm.MarkAllReadCommand.ExecuteAsync(null);

@@ -44,6 +44,12 @@ public sealed class HybridDataService
             apply(cached, true);
             return;
         }
+        catch (HttpRequestException)
+        {
+            // An error answer still means the Portal was reached.
+            NetworkStatus.ReportPortalReachable(true);
+            throw;
+        }
 
         NetworkStatus.ReportPortalReachable(true);
         apply(fresh, false);

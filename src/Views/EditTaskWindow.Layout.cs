@@ -164,9 +164,9 @@ public partial class EditTaskWindow : Window
 
         var body = new ScrollViewer
         {
-            Padding = new Thickness(20),
             Content = new Grid
             {
+                Margin = new Thickness(20),
                 ColumnDefinitions = new ColumnDefinitions("3*,20,2*"),
                 Children = { left, right },
             },

@@ -55,7 +55,7 @@ public sealed class AiStudioPageTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task New_thread_answers_in_markdown_and_can_be_renamed_and_archived()
+    public async Task New_thread_answers_in_markdown_and_archiving_it_clears_the_chat()
     {
         var vm = await OpenAsync();
         await vm.NewThreadCommand.ExecuteAsync(null);
@@ -71,14 +71,11 @@ public sealed class AiStudioPageTests : IAsyncLifetime
         Assert.Contains("- Task: Collect product photos (", vm.Messages[1].Text);
         Assert.Null(vm.ChatError);
 
-        thread.Title = "Photo tasks";
-        await vm.RenameThreadCommand.ExecuteAsync(thread);
-        Assert.Equal("Photo tasks", StoredThread(thread.Source.ThreadId).GetString("title"));
-
         await vm.ArchiveThreadCommand.ExecuteAsync(thread);
         Assert.Null(vm.ActiveThread);
+        Assert.Empty(vm.Messages);
         await vm.LoadThreadsCommand.ExecuteAsync(null);
-        Assert.DoesNotContain(vm.Threads, t => t.Title == "Photo tasks");
+        Assert.DoesNotContain(vm.Threads, t => t.Source.ThreadId == thread.Source.ThreadId);
     }
 
     [Fact]
@@ -98,27 +95,6 @@ public sealed class AiStudioPageTests : IAsyncLifetime
         var note = Assert.Single(_portal.Store["notes"].All(), n => n.GetString("title")!.StartsWith("AI Studio Note"));
         Assert.Contains("<li>Draft home page layout (In Progress)</li>", note.GetString("note"));
         Assert.Equal(1, note.GetInt("creator_id"));
-    }
-
-    [Fact]
-    public async Task A_job_is_scheduled_rescheduled_and_cancelled()
-    {
-        var vm = await OpenAsync();
-        vm.AiQuery = "Summarise open tasks";
-        vm.NewJobSchedule = new DateTimeOffset(2031, 3, 2, 9, 0, 0, TimeSpan.Zero);
-        await vm.ScheduleJobCommand.ExecuteAsync(null);
-        var job = vm.ScheduledJobs.Single(j => j.Title == "Summarise open tasks");
-
-        job.ScheduleDate = new DateTimeOffset(2031, 3, 9, 9, 0, 0, TimeSpan.Zero);
-        await vm.RescheduleJobCommand.ExecuteAsync(job);
-        await vm.LoadScheduledJobsCommand.ExecuteAsync(null);
-        job = vm.ScheduledJobs.Last();
-        Assert.Equal((job.Title, job.ScheduleDate.Day, job.Status), ("Summarise open tasks", 9, "SCHEDULED"));
-
-        await vm.CancelJobCommand.ExecuteAsync(job);
-        Assert.DoesNotContain(job, vm.ScheduledJobs);
-        await vm.LoadScheduledJobsCommand.ExecuteAsync(null);
-        Assert.Equal(new[] { "Weekly summary of open tasks" }, vm.ScheduledJobs.Select(j => j.Title));
     }
 
     [Fact]

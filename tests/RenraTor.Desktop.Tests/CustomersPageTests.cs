@@ -95,19 +95,12 @@ public sealed class CustomersPageTests : IClassFixture<PortalFixture>
     }
 
     [Fact]
-    public async Task Selecting_a_customer_shows_its_open_tasks_and_clients_and_a_task_opens_in_the_editor()
+    public async Task Selecting_a_customer_shows_its_open_tasks_and_clients()
     {
-        var (page, api, auth) = await OpenPageAsync("Acme Manufacturing");
+        var (page, _, _) = await OpenPageAsync("Acme Manufacturing");
         Assert.Equal(2, page.OpenTaskCount);
         Assert.Equal(new[] { "Draft home page layout", "Collect product photos" }, page.TopTasks.Select(t => t.Title));
         Assert.Equal(new[] { "Jordan Reyes", "Priya Shah" }, page.Workspace.Clients.Select(c => c.Name));
-
-        PortalTask? opened = null;
-        page.OpenTaskRequested += (_, t) => opened = t;
-        page.OpenTaskCommand.Execute(page.TopTasks[0]);
-        var editor = new EditTaskViewModel(api, auth);
-        editor.Load(opened!, opened!.IsTicket);
-        Assert.Equal("Draft home page layout", editor.TaskTitle);
     }
 
     [Fact]

@@ -1,9 +1,14 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using RenraTor.Desktop.Api;
 using RenraTor.Desktop.Auth;
 using RenraTor.Desktop.Models.Portal;
 using RenraTor.Desktop.Services;
 using RenraTor.Desktop.ViewModels;
 using RenraTor.Desktop.ViewModels.Pages;
+using RenraTor.Desktop.Views;
 
 namespace RenraTor.Desktop.Tests;
 
@@ -93,6 +98,29 @@ public sealed class TasksPageTests : IClassFixture<PortalFixture>
         Assert.Equal("Every product line.", reopened.Description);
     }
 
+    [AvaloniaFact]
+    public async Task Editor_window_scrolls_down_to_the_comment_box_under_many_comments()
+    {
+        var (api, auth) = await _portal.SignInAsync();
+        var vm = new EditTaskViewModel(api, auth);
+        var window = new EditTaskWindow(vm, await api.GetTaskAsync(3), isTicket: false);
+        window.Show();
+        for (var i = 1; i <= 4; i++)
+        {
+            vm.NewCommentText = $"Comment {i}";
+            await vm.PostCommentCommand.ExecuteAsync(null);
+        }
+        await Until(() => vm.Comments.Count >= 4);
+
+        var body = window.GetVisualDescendants().OfType<ScrollViewer>().First(v => v.Content is Grid);
+        var post = window.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, "Post"));
+        window.UpdateLayout();
+        body.ScrollToEnd();
+        window.UpdateLayout();
+        Assert.True(post.TranslatePoint(new Point(0, post.Bounds.Height), body)!.Value.Y <= body.Viewport.Height);
+        window.Close();
+    }
+
     [Fact]
     public async Task Editor_comments_assignees_and_files_change_on_the_portal()
     {
@@ -172,7 +200,7 @@ public sealed class TasksPageTests : IClassFixture<PortalFixture>
     }
 
     [Fact]
-    public async Task Offline_the_page_shows_the_cached_rows_and_new_task_is_refused()
+    public async Task Offline_the_page_shows_the_cached_rows_and_new_task_is_refused_until_the_Portal_answers()
     {
         var (api, auth) = await _portal.SignInAsync();
         await Page(api, auth, hybrid: true).OnNavigatedToAsync(CancellationToken.None);
@@ -189,6 +217,12 @@ public sealed class TasksPageTests : IClassFixture<PortalFixture>
             await newTask.InitializeAsync(isTicket: false);
             Assert.True(newTask.IsOffline);
             Assert.False(newTask.CreateCommand.CanExecute(null));
+
+            // A refusal (401 without a session) is still an answer: back online, with the load error.
+            var refused = Page(_portal.NewClient(), auth, hybrid: true);
+            await refused.OnNavigatedToAsync(CancellationToken.None);
+            Assert.True(NetworkStatus.IsOnline);
+            Assert.Equal("Couldn't load tasks.", refused.ErrorMessage);
         }
         finally
         {

@@ -186,7 +186,7 @@ public sealed partial class AiStudioPageViewModel : PageViewModel
         await _portal.UpdateAiThreadAsync(item.Source, CancellationToken.None).ConfigureAwait(true);
         Threads.Remove(item);
         // Archiving the open thread leaves no active thread, so the next send starts a new one.
-        if (ActiveThread == item) ActiveThread = null;
+        if (ActiveThread == item) { ActiveThread = null; ChatError = null; Messages.Clear(); }
     }
 
     private async Task LoadHistoryAsync(Guid threadId, string? module, CancellationToken ct)

@@ -44,7 +44,6 @@ public sealed partial class CustomersPageViewModel : PageViewModel
 
     public event EventHandler? AddRequested;
     public event EventHandler<PortalCustomer>? EditRequested;
-    public event EventHandler<PortalTask>? OpenTaskRequested;
 
     [ObservableProperty] private string _searchText = string.Empty;
     [ObservableProperty] private bool _showInactive;
@@ -185,13 +184,6 @@ public sealed partial class CustomersPageViewModel : PageViewModel
     {
         if (SelectedCustomer is not null)
             EditRequested?.Invoke(this, SelectedCustomer);
-    }
-
-    [RelayCommand]
-    private void OpenTask(PortalTask task)
-    {
-        if (task is not null)
-            OpenTaskRequested?.Invoke(this, task);
     }
 
     /// <summary>Called by the view with the customer the add dialog created: reloads and selects it.</summary>

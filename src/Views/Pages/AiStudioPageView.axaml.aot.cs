@@ -597,12 +597,14 @@ namespace RenraTor.Desktop.Views.Pages {
         }
 
         /// <summary>
-        /// Its controls reuse the chat-tab settings as the job payload.
+        /// This tab is created with IsVisible false, so it is absent from the tab strip even though
+        /// its content is fully built. Its controls reuse the chat-tab settings as the job payload.
         /// </summary>
         private static TabItem BuildScheduledJobsTab(IServiceProvider serviceProvider) {
             return new TabItem
             {
                 Header = "Scheduled Jobs",
+                IsVisible = false,
                 Content = new Grid
                 {
                     RowDefinitions = new RowDefinitions("Auto,Auto,*"),

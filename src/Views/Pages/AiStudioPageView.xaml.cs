@@ -48,13 +48,12 @@ public partial class AiStudioPageView : UserControl
             // When this resource is absent, the detail and time lines keep the default foreground.
             var greyBrush = Application.Current?.FindResource("RenraTorGreyBrush") as IBrush;
 
-            var title = new TextBox
+            var title = new TextBlock
             {
                 FontWeight = FontWeight.SemiBold,
-                FontSize = 12,
-                BorderThickness = new Thickness(0)
+                FontSize = 12
             };
-            title.Bind(TextBox.TextProperty, new Binding("Title") { Mode = BindingMode.TwoWay });
+            title.Bind(TextBlock.TextProperty, new Binding("Title"));
             panel.Children.Add(title);
 
             var detail = new TextBlock { FontSize = 10 };
@@ -75,7 +74,6 @@ public partial class AiStudioPageView : UserControl
             panel.Children.Add(actions);
 
             actions.Children.Add(CreateActionButton("Open", "SelectThreadCommand"));
-            actions.Children.Add(CreateActionButton("Rename", "RenameThreadCommand"));
             actions.Children.Add(CreateActionButton("Archive", "ArchiveThreadCommand"));
 
             return border;

@@ -24,7 +24,6 @@ public partial class CustomersPageView : UserControl
         {
             _wired.AddRequested -= OnAddRequested;
             _wired.EditRequested -= OnEditRequested;
-            _wired.OpenTaskRequested -= OnOpenTaskRequested;
         }
 
         _wired = DataContext as CustomersPageViewModel;
@@ -32,7 +31,6 @@ public partial class CustomersPageView : UserControl
         {
             _wired.AddRequested += OnAddRequested;
             _wired.EditRequested += OnEditRequested;
-            _wired.OpenTaskRequested += OnOpenTaskRequested;
         }
     }
 
@@ -87,23 +85,6 @@ public partial class CustomersPageView : UserControl
         catch (Exception ex)
         {
             ErrorReporter.Capture("OpenEditCustomer", ex);
-        }
-    }
-
-    private async void OnOpenTaskRequested(object? sender, Models.Portal.PortalTask task)
-    {
-        try
-        {
-            if (App.Services is null || TopLevel.GetTopLevel(this) is not Window owner) return;
-            var editor = new EditTaskWindow(App.Services.GetRequiredService<EditTaskViewModel>(), task, task.IsTicket);
-            await editor.ShowDialog<Models.Portal.PortalTask?>(owner);
-            // The task may have been changed, completed or deleted: reload the open tasks.
-            if (sender is CustomersPageViewModel page)
-                await page.RefreshCommand.ExecuteAsync(null);
-        }
-        catch (Exception ex)
-        {
-            ErrorReporter.Capture("Customers.OpenTask", ex);
         }
     }
 }

@@ -94,8 +94,9 @@ public sealed class MeetingCapture : IDisposable
         }
 
         // The mic starts after loopback, so a loopback failure is settled before the mic begins
-        // capturing.
-        _mic.StartRecording();
+        // capturing. If the mic can't start, the running loopback is released too.
+        try { _mic.StartRecording(); }
+        catch { Dispose(); throw; }
         IsRecording = true;
         SourceSummary = loopbackOk ? $"Mic ({micLabel}) + system audio" : $"Mic ({micLabel}) only — system audio unavailable";
     }

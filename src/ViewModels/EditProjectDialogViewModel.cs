@@ -271,10 +271,11 @@ public sealed partial class EditProjectDialogViewModel : ViewModelBase
             body["strGroupName"] = Name.Trim();
             // "Undetermined" is saved as an empty string rather than left out.
             body["status"] = SelectedStatus?.Value ?? string.Empty;
-            // A cleared date writes nothing here, so the body keeps whatever target_date the
-            // loaded detail held.
-            if (TargetDate is { } target)
-                body["target_date"] = target.Date.ToString("yyyy-MM-dd'T'00:00:00", CultureInfo.InvariantCulture);
+            // A cleared date is sent as null, so the portal drops the target_date the loaded
+            // detail held.
+            body["target_date"] = TargetDate is { } target
+                ? target.Date.ToString("yyyy-MM-dd'T'00:00:00", CultureInfo.InvariantCulture)
+                : null;
 
             if (IsAdmin)
             {
@@ -336,6 +337,10 @@ public sealed partial class EditProjectDialogViewModel : ViewModelBase
             // Reloading refreshes both the staff list and the picker so they stay disjoint.
             await LoadMembersAsync(ct).ConfigureAwait(true);
         }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            ErrorMessage = ex.Message;
+        }
         finally
         {
             IsWorking = false;
@@ -367,6 +372,10 @@ public sealed partial class EditProjectDialogViewModel : ViewModelBase
             Changed = true;
             StatusMessage = $"Removed {member.FullName}.";
             await LoadMembersAsync(ct).ConfigureAwait(true);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            ErrorMessage = ex.Message;
         }
         finally
         {

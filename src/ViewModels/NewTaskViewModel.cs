@@ -340,6 +340,12 @@ public sealed partial class NewTaskViewModel : ViewModelBase
 
             Created?.Invoke(this, created);
         }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            ErrorMessage = IsTicket
+                ? "Couldn't create the ticket. Check your connection and try again."
+                : "Couldn't create the task. Check your connection and try again.";
+        }
         finally
         {
             IsBusy = false;

@@ -25,8 +25,8 @@ public sealed partial class SelectableStaff : ObservableObject
                 return User.FullName;
             }
 
-            // A null email shows "(no name)". A blank email that isn't null is returned as is.
-            return User.Email ?? "(no name)";
+            // A null or blank email shows "(no name)".
+            return string.IsNullOrWhiteSpace(User.Email) ? "(no name)" : User.Email;
         }
     }
 

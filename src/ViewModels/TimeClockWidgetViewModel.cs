@@ -167,6 +167,8 @@ public sealed partial class TimeClockWidgetViewModel : ObservableObject, IDispos
             var last = await _portal.GetLastPunchAsync(user.IntUserID, user.PlatformAccountId, "general").ConfigureAwait(false);
             Dispatcher.UIThread.Post(() =>
             {
+                // A result that lands after sign-out (Stop) is dropped, so the cleared state stays.
+                if (!_running) return;
                 IsLoading = false;
                 // A reply with UserId 0 counts the same as no punch history.
                 if (last is null || last.UserId == 0)

@@ -187,7 +187,8 @@ public sealed class JsonCollection
 
     /// <summary>
     /// Merges <paramref name="patch"/>'s fields into the row with that id (a field set to null in the patch
-    /// becomes null; the id field is never changed). Returns a copy of the updated row, or null if none.
+    /// is left out of the row, as the portal leaves out empty values; the id field is never changed).
+    /// Returns a copy of the updated row, or null if none.
     /// </summary>
     public JsonObject? Update(long id, JsonObject patch)
     {
@@ -197,7 +198,8 @@ public sealed class JsonCollection
             foreach (var (field, value) in patch)
             {
                 if (string.Equals(field, IdField, StringComparison.Ordinal)) continue;
-                row[field] = value?.DeepClone();
+                if (value is null) row.Remove(field);
+                else row[field] = value.DeepClone();
             }
         });
     }

@@ -22,8 +22,12 @@ public sealed class NotesPageTests : IClassFixture<PortalFixture>
     {
         public List<string> Sent { get; } = new();
 
+        /// <summary>Requests to paths ending so fail as if the Portal could not be reached.</summary>
+        public string? Unreachable { get; set; }
+
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
         {
+            if (Unreachable is not null && request.RequestUri!.AbsolutePath.EndsWith(Unreachable)) await PortalFixture.Unreachable();
             if (request.Content is not null)
                 Sent.Add($"{request.RequestUri!.AbsolutePath} {await request.Content.ReadAsStringAsync(ct)}");
             return await base.SendAsync(request, ct);
@@ -164,6 +168,26 @@ public sealed class NotesPageTests : IClassFixture<PortalFixture>
         Assert.DoesNotContain(vm.BookFilterOptions, o => o.BookId == book);
         Assert.True(vm.SelectedBookFilter!.IsAll);
         Assert.Contains(vm.BookFilterOptions, o => o.Label.StartsWith("Team Handbook"));
+    }
+
+    [Fact]
+    public async Task A_broken_connection_while_tagging_or_renaming_a_notebook_shows_the_error_and_keeps_the_name()
+    {
+        var recorder = new Recorder();
+        var vm = await NewNoteAsync(await OpenAsync(recorder));
+        recorder.Unreachable = "/noteTag/add";
+        vm.NewTagText = "lost";
+        await vm.AddTagCommand.ExecuteAsync(null);
+        Assert.Equal("Couldn't add tag.", vm.ErrorMessage);
+        Assert.Empty(vm.Tags);
+
+        recorder.Unreachable = "/noteBook/update";
+        vm.PromptTextAsync = (_, _, _) => Task.FromResult<string?>("Renamed");
+        vm.SelectedBookFilter = vm.BookFilterOptions.First(o => o.Book is not null);
+        var name = vm.SelectedBookFilter.Book!.Name;
+        await vm.RenameNotebookCommand.ExecuteAsync(null);
+        Assert.Equal("Couldn't rename notebook.", vm.ErrorMessage);
+        Assert.Equal(name, vm.SelectedBookFilter.Book!.Name);
     }
 
     [Fact]

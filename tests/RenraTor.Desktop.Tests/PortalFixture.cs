@@ -34,6 +34,25 @@ public sealed class PortalFixture : IAsyncLifetime
 
     public PortalApiClient NewClient() => new(new HttpClient { BaseAddress = new Uri(BaseUrl) });
 
+    /// <summary>
+    /// A client on <paramref name="signedIn"/>'s session that runs <paramref name="before"/> ahead of each
+    /// request: a test holds an answer back there, or throws as a broken connection would.
+    /// </summary>
+    public PortalApiClient HookedClient(PortalApiClient signedIn, Func<HttpRequestMessage, Task> before) =>
+        new(new HttpClient(new Hook(before)) { BaseAddress = new Uri(BaseUrl) }) { SessionToken = signedIn.SessionToken };
+
+    /// <summary>Throws what HttpClient throws when the Portal cannot be reached.</summary>
+    public static Task Unreachable() => throw new HttpRequestException("Connection refused");
+
+    private sealed class Hook(Func<HttpRequestMessage, Task> before) : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            await before(request);
+            return await base.SendAsync(request, ct);
+        }
+    }
+
     /// <summary>A client signed in as the seeded admin, through both sign-in steps.</summary>
     public async Task<(PortalApiClient Api, AuthState State)> SignInAsync(string? sessionFile = null)
     {

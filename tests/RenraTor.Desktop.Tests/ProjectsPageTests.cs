@@ -21,9 +21,11 @@ public sealed class ProjectsPageTests : IClassFixture<PortalFixture>
 
     public ProjectsPageTests(PortalFixture portal) => _portal = portal;
 
-    private async Task<(ProjectsPageViewModel Page, PortalApiClient Api, AuthState Auth)> OpenPageAsync(Action<LoginToken>? asUser = null)
+    private async Task<(ProjectsPageViewModel Page, PortalApiClient Api, AuthState Auth)> OpenPageAsync(
+        Action<LoginToken>? asUser = null, Func<HttpRequestMessage, Task>? before = null)
     {
         var (api, auth) = await _portal.SignInAsync();
+        if (before is not null) api = _portal.HookedClient(api, before);
         asUser?.Invoke(auth.User!);
         var folder = Directory.CreateTempSubdirectory().FullName;
         var page = new ProjectsPageViewModel(api, auth,
@@ -155,6 +157,16 @@ public sealed class ProjectsPageTests : IClassFixture<PortalFixture>
         Assert.Contains(page.Projects, p => p.StrGroupName == "Website Audit 2");
         var row = _portal.Store["projects"].Find(id)!;
         Assert.Equal((7500m, true, 75m), (row.GetDecimal("budget"), row.GetBool("billable"), row.GetDecimal("approved_minutes")));
+
+        page.ShowProjectDialogAsync = Dialog(async d =>
+        {
+            Assert.Equal(new DateTime(2026, 6, 30), d.TargetDate);
+            d.TargetDate = null;
+            await d.SaveCommand.ExecuteAsync(null);
+        });
+        await page.EditProjectCommand.ExecuteAsync(null);
+        Assert.Equal("—", page.SelectedProjectTargetDisplay);
+        Assert.Null(_portal.Store["projects"].Find(id)!.GetString("target_date"));
     }
 
     [Fact]
@@ -196,6 +208,41 @@ public sealed class ProjectsPageTests : IClassFixture<PortalFixture>
         Assert.Equal("Removed Alex Admin.", dialog.StatusMessage);
         Assert.Equal("Sam Staff", Assert.Single(dialog.Staff).FullName);
         Assert.Equal("Alex Admin", Assert.Single(dialog.AvailableMembers).FullName);
+    }
+
+    [Fact]
+    public async Task A_broken_connection_while_adding_or_removing_a_member_shows_the_error()
+    {
+        var (page, api, auth) = await OpenPageAsync(before: r =>
+            r.RequestUri!.AbsolutePath.Contains("/member") ? PortalFixture.Unreachable() : Task.CompletedTask);
+        var dialog = new EditProjectDialogViewModel(api, auth, Named(page, "Website Refresh"));
+        await dialog.LoadAsync();
+
+        dialog.SelectedMember = dialog.AvailableMembers[0];
+        await dialog.AddMemberCommand.ExecuteAsync(null);
+        Assert.Equal("Connection refused", dialog.ErrorMessage);
+        dialog.ErrorMessage = null;
+        await dialog.RemoveMemberCommand.ExecuteAsync(dialog.Staff[0]);
+        Assert.Equal("Connection refused", dialog.ErrorMessage);
+        Assert.False(dialog.IsBusy);
+    }
+
+    [Fact]
+    public async Task A_late_task_answer_for_a_project_left_does_not_show_under_the_next_one()
+    {
+        string? held = null;
+        var answer = new TaskCompletionSource();
+        var (page, _, _) = await OpenPageAsync(before: r => r.RequestUri!.AbsolutePath == held ? answer.Task : Task.CompletedTask);
+        var first = Named(page, "Website Refresh");
+        await page.OpenProjectCommand.ExecuteAsync(first);
+
+        held = $"/api/portal/project/{first.IntGroupId}/tasks";
+        var refresh = page.RefreshCommand.ExecuteAsync(null);
+        page.BackToListCommand.Execute(null);
+        await page.OpenProjectCommand.ExecuteAsync(Named(page, "Clinic Onboarding"));
+        answer.SetResult();
+        await refresh;
+        Assert.Equal("Import patient contact list", Assert.Single(page.Tasks).Title);
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using RenraTor.Desktop.Api;
 using RenraTor.Desktop.Auth;
+using RenraTor.Desktop.Models.Portal;
 using RenraTor.Desktop.Services;
 using RenraTor.Desktop.ViewModels;
 using RenraTor.Desktop.ViewModels.Pages;
@@ -61,6 +62,30 @@ public sealed class SettingsAccountTimeClockTests : IClassFixture<PortalFixture>
         await UntilAsync(() => restarted.IsClockedIn);
         await restarted.ClockPunchCommand.ExecuteAsync(null);
         await UntilAsync(() => !restarted.IsClockedIn && restarted.WorkTimeStr == "");
+    }
+
+    [AvaloniaFact]
+    public async Task A_poll_answer_that_lands_after_sign_out_leaves_the_clock_cleared()
+    {
+        var s = await SignInAsync();
+        var punch = new TimeClockPunchRequest { UserId = s.State.User!.IntUserID, PlatformAccountId = s.State.User.PlatformAccountId, Type = "general", PunchTime = DateTimeOffset.Now };
+        await s.Api.ClockPunchAsync(punch);
+        try
+        {
+            var answer = new TaskCompletionSource();
+            var api = _portal.HookedClient(s.Api, r => r.RequestUri!.AbsolutePath.EndsWith("/timeClock/last") ? answer.Task : Task.CompletedTask);
+            using var clock = new TimeClockWidgetViewModel(api, s.State);
+            s.State.Set(null);
+            Dispatcher.UIThread.RunJobs();
+            answer.SetResult();
+            for (var i = 0; i < 20; i++) { await Task.Delay(25); Dispatcher.UIThread.RunJobs(); }
+            Assert.False(clock.IsClockedIn);
+            Assert.Equal("", clock.WorkTimeStr);
+        }
+        finally
+        {
+            await s.Api.ClockPunchAsync(punch);
+        }
     }
 
     [Fact]

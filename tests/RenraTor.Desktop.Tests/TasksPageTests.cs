@@ -78,6 +78,23 @@ public sealed class TasksPageTests : IClassFixture<PortalFixture>
     }
 
     [Fact]
+    public async Task New_task_over_a_broken_connection_stays_open_with_a_message()
+    {
+        var (signedIn, auth) = await _portal.SignInAsync();
+        var api = _portal.HookedClient(signedIn, r => r.RequestUri!.AbsolutePath.EndsWith("/task/add") ? PortalFixture.Unreachable() : Task.CompletedTask);
+        var vm = new NewTaskViewModel(api, auth);
+        await vm.InitializeAsync(isTicket: false);
+        var created = false;
+        vm.Created += (_, _) => created = true;
+        vm.TaskTitle = "Lost on the way";
+        await vm.CreateCommand.ExecuteAsync(null);
+
+        Assert.Equal("Couldn't create the task. Check your connection and try again.", vm.ErrorMessage);
+        Assert.False(created);
+        Assert.True(vm.CreateCommand.CanExecute(null));
+    }
+
+    [Fact]
     public async Task Editor_saves_title_status_and_description_and_a_reopen_shows_them()
     {
         var (api, auth) = await _portal.SignInAsync();

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace RenraTor.Desktop.Data.Migrations
 {
     /// <inheritdoc />
-    public partial class Initial : Migration
+    public partial class InitialClients : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -240,7 +240,7 @@ public sealed partial class AiStudioPageViewModel : PageViewModel
                 // current time.
                 Messages.Add(new AiChatMessage(reply.Type ?? "ai", reply.Message ?? string.Empty,
                     reply.Date == default ? DateTimeOffset.Now : reply.Date));
-                if (string.Equals(reply.Type, "ai", StringComparison.OrdinalIgnoreCase)) gotAi = true;
+                if (string.Equals(reply.Type ?? "ai", "ai", StringComparison.OrdinalIgnoreCase)) gotAi = true;
                 // A new conversation starts with Guid.Empty. The first non-empty thread id in the
                 // replies is adopted, so the poll and thread selection below can find it.
                 if (threadId == Guid.Empty && reply.ThreadId != Guid.Empty) threadId = reply.ThreadId;

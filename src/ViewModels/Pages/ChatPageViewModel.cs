@@ -313,7 +313,8 @@ public sealed partial class ChatPageViewModel : PageViewModel
         }
         finally
         {
-            IsLoadingThread = false;
+            // A load for a room that is no longer open leaves the flag to the open room's load.
+            if (SelectedRoom is null || SelectedRoom.RoomId == room.RoomId) IsLoadingThread = false;
         }
     }
 

@@ -249,22 +249,32 @@ public sealed partial class LogsPageViewModel : PageViewModel
     [RelayCommand]
     private Task SearchPunchesAsync(CancellationToken ct) => LoadPunchesAsync(ct);
 
+    // Each export copies its rows here, on the UI thread, so a search that refills the list while
+    // the workbook is written on a worker thread changes nothing in the file.
     [RelayCommand]
-    private Task ExportLogsAsync(CancellationToken ct) => ExportAsync(
-        $"Time Logs {RangeLabel(LogStart, LogEnd)}.xlsx",
-        Logs.Count,
-        stream => LogExcelExporter.WriteActivityLogs(Logs.ToArray(), stream), ct);
+    private Task ExportLogsAsync(CancellationToken ct)
+    {
+        var rows = Logs.ToArray();
+        return ExportAsync(
+            $"Time Logs {RangeLabel(LogStart, LogEnd)}.xlsx",
+            rows.Length,
+            stream => LogExcelExporter.WriteActivityLogs(rows, stream), ct);
+    }
 
     [RelayCommand]
-    private Task ExportPunchesAsync(CancellationToken ct) => ExportAsync(
-        $"Time Clock Logs {RangeLabel(PunchStart, PunchEnd)}.xlsx",
-        Punches.Count,
-        stream =>
-        {
-            var entries = new List<TimeClockEntry>();
-            entries.AddRange(Punches.Select(p => p.Entry));
-            LogExcelExporter.WriteTimeClock(entries, stream);
-        }, ct);
+    private Task ExportPunchesAsync(CancellationToken ct)
+    {
+        var punches = Punches.Select(p => p.Entry).ToArray();
+        return ExportAsync(
+            $"Time Clock Logs {RangeLabel(PunchStart, PunchEnd)}.xlsx",
+            punches.Length,
+            stream =>
+            {
+                var entries = new List<TimeClockEntry>();
+                entries.AddRange(punches);
+                LogExcelExporter.WriteTimeClock(entries, stream);
+            }, ct);
+    }
 
     private async Task ExportAsync(string fileName, int rowCount, Action<Stream> write, CancellationToken ct)
     {

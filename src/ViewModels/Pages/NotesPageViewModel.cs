@@ -539,7 +539,9 @@ public sealed partial class NotesPageViewModel : PageViewModel
         }
 
         ErrorMessage = null;
-        var created = await _portal.AddNoteTagAsync(note.NoteId, label, ct);
+        PortalNoteTag? created;
+        try { created = await _portal.AddNoteTagAsync(note.NoteId, label, ct); }
+        catch (Exception ex) when (ex is not OperationCanceledException) { created = null; }
         if (created is null)
         {
             ErrorMessage = "Couldn't add tag.";
@@ -559,7 +561,9 @@ public sealed partial class NotesPageViewModel : PageViewModel
         if (!EnsureOnline()) return;
 
         ErrorMessage = null;
-        var ok = await _portal.RemoveNoteTagAsync(tag.TagId, ct);
+        bool ok;
+        try { ok = await _portal.RemoveNoteTagAsync(tag.TagId, ct); }
+        catch (Exception ex) when (ex is not OperationCanceledException) { ok = false; }
         if (!ok)
         {
             ErrorMessage = "Couldn't remove tag.";
@@ -635,14 +639,19 @@ public sealed partial class NotesPageViewModel : PageViewModel
         if (string.IsNullOrWhiteSpace(name)) return;
 
         ErrorMessage = null;
-        var book = await _portal.AddNoteBookAsync(new PortalNoteBook
+        PortalNoteBook? book;
+        try
         {
-            Name = name,
-            Description = string.Empty,
-            CreatorId = CurrentUserId,
-            AccountId = _auth.PlatformAccountId ?? 0,
-            CreateDate = TimeProvider.System.GetLocalNow(),
-        }, ct);
+            book = await _portal.AddNoteBookAsync(new PortalNoteBook
+            {
+                Name = name,
+                Description = string.Empty,
+                CreatorId = CurrentUserId,
+                AccountId = _auth.PlatformAccountId ?? 0,
+                CreateDate = TimeProvider.System.GetLocalNow(),
+            }, ct);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException) { book = null; }
         if (book is null)
         {
             ErrorMessage = "Couldn't create notebook.";
@@ -685,7 +694,10 @@ public sealed partial class NotesPageViewModel : PageViewModel
         // call fails.
         book.Name = name;
         ErrorMessage = null;
-        if (await _portal.UpdateNoteBookAsync(book, ct) is null)
+        PortalNoteBook? renamed;
+        try { renamed = await _portal.UpdateNoteBookAsync(book, ct); }
+        catch (Exception ex) when (ex is not OperationCanceledException) { renamed = null; }
+        if (renamed is null)
         {
             book.Name = previous;
             ErrorMessage = "Couldn't rename notebook.";
@@ -716,7 +728,10 @@ public sealed partial class NotesPageViewModel : PageViewModel
         }
 
         ErrorMessage = null;
-        if (!await _portal.RemoveNoteBookAsync(book.BookId, ct))
+        bool removed;
+        try { removed = await _portal.RemoveNoteBookAsync(book.BookId, ct); }
+        catch (Exception ex) when (ex is not OperationCanceledException) { removed = false; }
+        if (!removed)
         {
             ErrorMessage = "Notebook could not be deleted.";
             return;
@@ -773,7 +788,8 @@ public sealed partial class NotesPageViewModel : PageViewModel
         _noteLoadCts?.Dispose();
         _noteLoadCts = null;
 
-        if (value is null) return;
+        // With no note open, no newer load will clear the cancelled loads' flags.
+        if (value is null) { IsLoadingNote = IsLoadingTags = false; return; }
 
         var cts = new CancellationTokenSource();
         _noteLoadCts = cts;

@@ -32,9 +32,9 @@ public sealed partial class NotificationItemViewModel : ViewModelBase
         Row = row;
         // Set through the field so construction raises no change notifications.
         _isRead = row.Read;
-        TimeAgo = FormatTimeAgo(nowUtc - row.SendDate);
         // A default SendDate means unknown, shown as an empty string rather than a formatted
-        // minimum date.
+        // minimum date or an age.
+        TimeAgo = row.SendDate == default ? string.Empty : FormatTimeAgo(nowUtc - row.SendDate);
         SentDisplay = row.SendDate == default
             ? string.Empty
             : row.SendDate.ToLocalTime().ToString("MMM dd, yyyy h:mm tt", System.Globalization.CultureInfo.InvariantCulture);

@@ -284,6 +284,8 @@ public sealed partial class ProjectsPageViewModel : PageViewModel
         try
         {
             var items = await _portal.GetGroupTasksAsync(groupId, ct).ConfigureAwait(true);
+            // A late answer for a project that is no longer open is dropped.
+            if (SelectedProject?.IntGroupId != groupId) return;
             _allTasks.Clear();
             _allTasks.AddRange(items);
             ApplyTaskFilter();

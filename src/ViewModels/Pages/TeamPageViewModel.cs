@@ -194,7 +194,10 @@ public sealed partial class TeamPageViewModel : PageViewModel
             {
                 // Polls call the API directly rather than going through the cached loader, so the
                 // "team-wip" cache entry is only updated by LoadAsync.
-                IReadOnlyList<PortalWorkInProgress> rows = await cgm.GetWorkInProgressAsync(accountId, ct).ConfigureAwait(true);
+                IReadOnlyList<PortalWorkInProgress> rows;
+                // A failed fetch skips this tick; the strip keeps its rows and the next tick retries.
+                try { rows = await cgm.GetWorkInProgressAsync(accountId, ct).ConfigureAwait(true); }
+                catch (Exception ex) when (ex is not OperationCanceledException) { continue; }
                 WorkInProgress.Clear();
                 foreach (PortalWorkInProgress row in rows.OrderBy(r => r.UserName, StringComparer.OrdinalIgnoreCase))
                 {

@@ -73,16 +73,17 @@ namespace RenraTor.Desktop.Views.Pages
         public ChatPageView()
         {
             BuildLayout();
-            // Handlers are added on every DataContext change and never removed, so a view model
-            // set twice scrolls twice per request.
+            // The previous view model's handler is removed first, so each request scrolls once and
+            // an old view model no longer reaches this view.
             DataContextChanged += (_, _) =>
             {
-                if (DataContext is ChatPageViewModel vm)
-                {
-                    vm.ScrollToEndRequested += ScrollChatToBottom;
-                }
+                if (_wired is not null) _wired.ScrollToEndRequested -= ScrollChatToBottom;
+                _wired = DataContext as ChatPageViewModel;
+                if (_wired is not null) _wired.ScrollToEndRequested += ScrollChatToBottom;
             };
         }
+
+        private ChatPageViewModel? _wired;
 
         /// <summary>
         /// Scrolls the thread to its newest message once layout has taken in the change.

@@ -539,9 +539,7 @@ public sealed partial class NotesPageViewModel : PageViewModel
         }
 
         ErrorMessage = null;
-        PortalNoteTag? created;
-        try { created = await _portal.AddNoteTagAsync(note.NoteId, label, ct); }
-        catch (Exception ex) when (ex is not OperationCanceledException) { created = null; }
+        var created = await FailedAsDefaultAsync(_portal.AddNoteTagAsync(note.NoteId, label, ct));
         if (created is null)
         {
             ErrorMessage = "Couldn't add tag.";
@@ -561,9 +559,7 @@ public sealed partial class NotesPageViewModel : PageViewModel
         if (!EnsureOnline()) return;
 
         ErrorMessage = null;
-        bool ok;
-        try { ok = await _portal.RemoveNoteTagAsync(tag.TagId, ct); }
-        catch (Exception ex) when (ex is not OperationCanceledException) { ok = false; }
+        var ok = await FailedAsDefaultAsync(_portal.RemoveNoteTagAsync(tag.TagId, ct));
         if (!ok)
         {
             ErrorMessage = "Couldn't remove tag.";
@@ -639,19 +635,14 @@ public sealed partial class NotesPageViewModel : PageViewModel
         if (string.IsNullOrWhiteSpace(name)) return;
 
         ErrorMessage = null;
-        PortalNoteBook? book;
-        try
+        var book = await FailedAsDefaultAsync(_portal.AddNoteBookAsync(new PortalNoteBook
         {
-            book = await _portal.AddNoteBookAsync(new PortalNoteBook
-            {
-                Name = name,
-                Description = string.Empty,
-                CreatorId = CurrentUserId,
-                AccountId = _auth.PlatformAccountId ?? 0,
-                CreateDate = TimeProvider.System.GetLocalNow(),
-            }, ct);
-        }
-        catch (Exception ex) when (ex is not OperationCanceledException) { book = null; }
+            Name = name,
+            Description = string.Empty,
+            CreatorId = CurrentUserId,
+            AccountId = _auth.PlatformAccountId ?? 0,
+            CreateDate = TimeProvider.System.GetLocalNow(),
+        }, ct));
         if (book is null)
         {
             ErrorMessage = "Couldn't create notebook.";
@@ -694,10 +685,7 @@ public sealed partial class NotesPageViewModel : PageViewModel
         // call fails.
         book.Name = name;
         ErrorMessage = null;
-        PortalNoteBook? renamed;
-        try { renamed = await _portal.UpdateNoteBookAsync(book, ct); }
-        catch (Exception ex) when (ex is not OperationCanceledException) { renamed = null; }
-        if (renamed is null)
+        if (await FailedAsDefaultAsync(_portal.UpdateNoteBookAsync(book, ct)) is null)
         {
             book.Name = previous;
             ErrorMessage = "Couldn't rename notebook.";
@@ -728,10 +716,7 @@ public sealed partial class NotesPageViewModel : PageViewModel
         }
 
         ErrorMessage = null;
-        bool removed;
-        try { removed = await _portal.RemoveNoteBookAsync(book.BookId, ct); }
-        catch (Exception ex) when (ex is not OperationCanceledException) { removed = false; }
-        if (!removed)
+        if (!await FailedAsDefaultAsync(_portal.RemoveNoteBookAsync(book.BookId, ct)))
         {
             ErrorMessage = "Notebook could not be deleted.";
             return;
@@ -767,6 +752,13 @@ public sealed partial class NotesPageViewModel : PageViewModel
         SelectedNoteHtml = revision.Note ?? string.Empty;
         note.Summary = revision.Summary;
         await SaveNoteAsync(CancellationToken.None);
+    }
+
+    /// <summary>A call that throws (no connection) counts as a failed one: null or false, as a refusal reads.</summary>
+    private static async Task<T?> FailedAsDefaultAsync<T>(Task<T> call)
+    {
+        try { return await call; }
+        catch (Exception ex) when (ex is not OperationCanceledException) { return default; }
     }
 
     partial void OnSearchTextChanged(string value) => ApplyFilter();
